@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.ServiceModel;
+using BarcodeOCR.Contracts.Models;
+
+namespace BarcodeOCR.Core.Status
+{
+    /// <summary>
+    /// Implements the service contract
+    /// </summary>
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
+    public partial class ServicePipe : ICommunication
+    {
+        /// <summary>
+        /// One shared list for every client, since the service runs as a single instance. Entries
+        /// are only ever added, so a client that disconnects stays in the list.
+        /// </summary>
+        private readonly IList<ICommunicationCallback> callbackChannels;
+        private readonly IHostApplication _hostApplication;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="ServicePipe"/> class.
+        /// </summary>
+        /// <param name="hostApplication">The host application.</param>
+        public ServicePipe(IHostApplication hostApplication)
+        {
+            callbackChannels = new List<ICommunicationCallback>();
+            _hostApplication = hostApplication;
+            _hostApplication.QueueChanged += HostApplicationQueueChanged;
+        }
+
+        /// <summary>
+        /// Hosts the application queue changed.
+        /// </summary>
+        /// <param name="sender">The sender.</param>
+        /// <param name="e">The <see cref="BarcodeOCR.Core.EventArgs{Queue{QueueData}}"/> instance containing the event data.</param>
+        private void HostApplicationQueueChanged(object sender, EventArgs<Queue<QueueData>> e)
+        {
+            // Every registered client gets the full queue each time it changes, in registration
+            // order.
+            foreach (ICommunicationCallback callbackChannel in callbackChannels)
+            {
+                // The queue is copied into a list because the callback contract takes a list, and
+                // each client receives its own copy.
+                callbackChannel.QueueChanged(e.Data.ToList());
+            }
+        }
+
+        /// <summary>
+        /// Registers the client for queue data changes
+        /// </summary>
+        public void RegisterForQueueChanges()
+        {
+            // This call only works inside a client request on a duplex channel, because the
+            // session supplies the callback channel.
+            ICommunicationCallback callbackChannel = OperationContext.Current.GetCallbackChannel<ICommunicationCallback>();
+            if (callbackChannel != null)
+            {
+                callbackChannels.Add(callbackChannel);
+            }
+        }
+    }
+}
