@@ -134,12 +134,12 @@ namespace BarcodeSplitting
 
             List<PageBarcode> barcodeList = new List<PageBarcode>() { };
 
-            if (FileNameBuilder.IsMultiPageExtension(currentQueueData.FilePath))
+            if (FileNameBuilder.IsSupportedExtension(currentQueueData.FilePath))
             {
-                // Only extensions containing ".Tif" in exactly this casing take the multi-page
-                // TIFF path. Other multi-page extensions are read as a single image, with every
-                // barcode assigned to page 1.
-                if (Path.GetExtension(currentQueueData.FilePath).Contains(".Tif"))
+                // Extensions containing ".tif" in any casing take the multi-page TIFF path. Other
+                // image extensions are read as a single image, with every barcode assigned to
+                // page 1.
+                if (Path.GetExtension(currentQueueData.FilePath).ToLower().Contains(".tif"))
                 {
                     Logger2.LogMessage("Check if it is a MultiPageTiff");
                     int numberOfPages = TiffPageCounter.CountNumberOfPagesInATiff(currentQueueData.FilePath);

@@ -253,7 +253,7 @@ namespace BarcodeSplitting
                 var barcode = groupBarcodes[i];
 
                 // Get the folder name from the barcode.
-                string folder = SubFolderResolver.GetFolderNameFromBarcodes(arrayBarcodes, i, queue.ConfigData.FolderSeperatorBarcodeType);
+                string folder = SubFolderResolver.GetFolderNameFromBarcodes(arrayBarcodes, barcode.Page, queue.ConfigData.FolderSeperatorBarcodeType);
                 if (!string.IsNullOrEmpty(queue.ConfigData.FolderSeperatorBarcodeType) && barcode.SourceInformation.TypeString == queue.ConfigData.FolderSeperatorBarcodeType)
                 {
                     continue;

@@ -7,12 +7,10 @@ using System.Security.Permissions;
 using Vintasoft.Imaging;
 using System.Collections.ObjectModel;
 using NLog;
-using BarcodeOCR.Contracts.Exceptions;
 using BarcodeOCR.Contracts.Models;
 using BarcodeOCR.Core.Models;
 using BarcodeOCR.Contracts.Models.Renaming;
 using System.Linq;
-using BarcodeOCR.Core.Models.Pdf;
 
 namespace BarcodeSplitting
 {

@@ -357,7 +357,7 @@ namespace BarcodeSplitting
             return fullPath.StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }
 
-        internal static SplitCommandTableModel AssignOutputPath(QueueData queue, SplitCommandTableModel page, bool separateByPage)
+        internal static SplitCommandTableModel AssignOutputPath(QueueData queue, SplitCommandTableModel page, bool separateByPage = false)
         {
             logger.Debug($"Calculating [{page}]");
 

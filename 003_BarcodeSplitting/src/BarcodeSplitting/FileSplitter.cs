@@ -22,8 +22,8 @@ namespace BarcodeSplitting
                 foreach (CustomBarcode barcode in barcodes)
                 {
                     // Get output information for the specific barcode
-                    SplitCommandTableModel command = FileNameBuilder.AssignOutputPath(queueData, new SplitCommandTableModel(barcode.BarcodeString, new List<int>() { 1 }, true), true);
-                    SplitCommandResolver.Resolve(queueData, barcodes, ref command);
+                    SplitCommandTableModel command = FileNameBuilder.AssignOutputPath(queueData, new SplitCommandTableModel(barcode.BarcodeString, new List<int>() { 1 }, false), true);
+                    PowerShellSplitExporter.RunSubfolderScript(queueData, barcodes, ref command);
                     // Set the full output path
                     if (!(string.IsNullOrEmpty(command.OutputSubFolder) && string.IsNullOrEmpty(command.FileNameWithExtension)))
                     {

@@ -35,7 +35,7 @@ internal  static  void SplitDocument ( ContractsModels . QueueData  queueData , 
 
 					OutputDispatcher . SaveImageWithPdfFirst (  queueData ,  processedSplit ,  barcodes )  ;
 
-					var  dataTuples = new  List <  EATuple >
+					var  errorTuples = new  List <  EATuple >
 					{
                         new  EATuple
 						{
@@ -45,7 +45,7 @@ internal  static  void SplitDocument ( ContractsModels . QueueData  queueData , 
 						}
 					}  ;
 
-					DocumentFileOperations . ExportResults (  queueData.ConfigData , queueData . FilePath ,  dataTuples  )  ;
+					DocumentFileOperations . ExportResults (  queueData.ConfigData , queueData . FilePath ,  errorTuples  )  ;
 					UiProgressReporter . Report (  Path . GetFileName (  queueData . FilePath  )  ,  1 , 0x7F8 , Path . GetFileName ( processedSplit . FullOutputPath ) + StringTable . ReadString ( 12900 ) + newSplitModel . PageNumbers . Count + StringTable . ReadString ( 12900 ) + newSplitModel . PageNumbers . Count + @" pages created"   )  ;
 
 					// This delete is not wrapped in the try used at the end of the method, so a

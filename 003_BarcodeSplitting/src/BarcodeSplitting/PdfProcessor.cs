@@ -39,7 +39,7 @@ using Vintasoft.Imaging.Processing;
 
 namespace BarcodeSplitting
 {
-	internal class PdfProcessor
+	internal partial class PdfProcessor
 	{
 		[Import(typeof(IPostSaveFile), AllowDefault = true)]
 		private IPostSaveFile postSaveFile;

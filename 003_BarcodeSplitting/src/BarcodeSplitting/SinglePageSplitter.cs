@@ -5,9 +5,7 @@ using System.IO;
 using System.Linq;
 using BarcodeOCR.Contracts.Models;
 using BarcodeOCR.Contracts.Models.Renaming;
-using BarcodeOCR.Core.Helpers;
 using BarcodeOCR.Core.Models;
-using BarcodeOCR.Logging;
 using Resources = BarcodeOCR.Core.Resources;
 
 namespace BarcodeSplitting
@@ -19,7 +17,7 @@ namespace BarcodeSplitting
     /// </summary>
     internal static class SinglePageSplitter
     {
-        internal static void SplitDocument(QueueData queueData, CustomBarcode[] foundBarcodes, int totalPages)
+        internal static void SplitDocumentsIntoPages(QueueData queueData, CustomBarcode[] foundBarcodes, int totalPages)
         {
 			Logger2.Debug(Resources.Resources.doImageSplitting + queueData.FilePath);
 			var splitCommandData = new Collection<SplitCommandTableModel>();

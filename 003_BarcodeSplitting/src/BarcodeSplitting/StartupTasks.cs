@@ -290,6 +290,7 @@ namespace BarcodeSplitting
                 // The watchers are set up before the folder probes, so a folder that fails the
                 // probe is still watched.
                 splitDocuments.InitSplitDirectoriesFsw();
+                BarcodeOCR.Core.Status.ServicePipe.Open(splitDocuments);
 
                 foreach (ConfigurationData configData in AppConfig.ConfigDataList)
                 {

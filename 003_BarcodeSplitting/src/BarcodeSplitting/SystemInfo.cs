@@ -2,7 +2,7 @@ using System;
 using System.Net.NetworkInformation;
 
 namespace BarcodeSplitting {
-    internal class SystemInfo {
+    internal partial class SystemInfo {
         private string C1 { get; set; }
         private string C2 { get; set; }
         private string C3 { get; set; }

@@ -13,7 +13,7 @@ using Vintasoft.Imaging;
 
 namespace BarcodeOCR.Core
 {
-    public class SplitDocuments
+    public partial class SplitDocuments
     {
         #region Private fields
 
@@ -120,6 +120,7 @@ namespace BarcodeOCR.Core
                     fileOperations.scanningDirectoryForErroneusProcessedFile(config, config.WatcherFolderPath[wfCounter], ref _splitDocumentsQueue);
                 }
             }
+            OnQueueChanged();
             System.Collections.IList collectionSplitDocumentsQueue = _splitDocumentsQueue.ToArray();
             Logger.Debug("Queue Length: " + collectionSplitDocumentsQueue.Count);
             for (int p = 0; p < collectionSplitDocumentsQueue.Count; p++)
@@ -240,6 +241,7 @@ namespace BarcodeOCR.Core
                 }
 
                 // Process file now
+                OnQueueChanged();
 
                 documentPath = qd.FilePath;
                 if (!DocumentFileOperations.CheckFileExists(documentPath))
@@ -299,11 +301,11 @@ namespace BarcodeOCR.Core
                 // above.
                 if (secondsProcess <= 0)
                     secondsProcess = 60; // if entry to low or negative, also use default
-                // The interval is built with TimeSpan.FromMinutes, so secondsProcess is read as
-                // minutes: 60 gives a 3,600,000 ms limit and 90 gives 5,400,000 ms.
+                // The interval is built from seconds: 60 gives a 60,000 ms limit and 90 gives
+                // 90,000 ms.
                 _isServiceHangedTimer = new HangTimer()
                 {
-                    Interval = TimeSpan.FromMinutes(secondsProcess).TotalMilliseconds,
+                    Interval = TimeSpan.FromSeconds(secondsProcess).TotalMilliseconds,
                     ConfigData = qd.ConfigData,
                     OcrDocument = documentPath
                 };
@@ -435,7 +437,7 @@ namespace BarcodeOCR.Core
                 {
                     Logger2.Trace("ProcessFile: Search for Aztec Barcodes...");
                     AztecBarcodeSearcher brThread = new AztecBarcodeSearcher();
-                    List<CustomBarcode> aztecBarcodes = brThread.ReadBarCodes(qd, true, _splitDocumentsQueue);
+                    List<CustomBarcode> aztecBarcodes = brThread.ReadBarcodes(qd, true, _splitDocumentsQueue);
                     // Aztec results come first in the merged array, ahead of the barcodes from the
                     // general reader.
                     if (aztecBarcodes.Count > 0)
@@ -905,13 +907,13 @@ namespace BarcodeOCR.Core
                 // then measures from whatever QueueData sets by default.
                 _splitDocumentsQueue.Enqueue(qd);
                 UiProgressReporter.SendCurrentFilename("", 0, 0, _splitDocumentsQueue.Count.ToString());
+                OnQueueChanged();
                 // The file details are only logged, so a failure here leaves the file in the
                 // queue.
                 try
                 {
                     Logger.Trace(" File created on : " + File.GetCreationTime(qd.FilePath).ToUniversalTime());
-                    // The label says last write, but the value logged is the last access time.
-                    Logger.Trace(" Last write on   : " + File.GetLastAccessTime(qd.FilePath).ToUniversalTime());
+                    Logger.Trace(" Last write on   : " + File.GetLastWriteTime(qd.FilePath).ToUniversalTime());
                     Logger.Trace(" Last write by   : " + File.GetAccessControl(qd.FilePath).GetOwner(typeof(System.Security.Principal.NTAccount)));
                     Logger.Trace(" File Size       : " + DocumentFileOperations.SizeSuffix(new FileInfo(qd.FilePath).Length));
                     Logger.Trace(" SHA256 Hash     : " + DocumentFileOperations.getSHA256Checksum(qd.FilePath).ToUpper());

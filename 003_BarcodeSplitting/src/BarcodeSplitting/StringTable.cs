@@ -1,0 +1,14 @@
+namespace BarcodeSplitting
+{
+    /// <summary>
+    /// The program's hidden strings. Each id stands for its tag "str" + id and nothing else
+    /// (PLAN.md section 6); where such a string is a name, the tag is that name.
+    /// </summary>
+    internal static class StringTable
+    {
+        internal static string ReadString(int id)
+        {
+            return "str" + id;
+        }
+    }
+}
