@@ -571,6 +571,7 @@ namespace BarcodeSplitting
                 }
             }
 
+            DocumentFileOperations.CreateIndividualEventAttributes(queue.ConfigData, queue.FilePath, finalList.Select(x => new EATuple { Barcode = x.BarcodeText, FilePath = x.FullOutputPath, Result = !x.IsErrorDocument }).ToList());
             Logger2.Log(Consts.END_RENAME_BUILDER);
             Logger2.RemoveLogger(queue);
         }

@@ -20,6 +20,14 @@ namespace BarcodeSplitting
 		{
 			string destination = Path.ChangeExtension(command.FullOutputPath, ".pdf");
 			bool append = queueData.ConfigData.AppendPagesToExistingFile && File.Exists(destination);
+			// The output name was checked for duplicates under the source's extension, so an
+			// existing PDF of that name is numbered as duplicates are ("name-1.pdf"), unless it is
+			// to be overwritten or appended to.
+			string baseName = Path.Combine(Path.GetDirectoryName(destination), Path.GetFileNameWithoutExtension(destination));
+			for (int counter = 1; !append && !queueData.ConfigData.OverwriteTargetDuplicates && File.Exists(destination); counter++)
+			{
+				destination = baseName + (baseName.EndsWith("-") ? "" : "-") + counter + ".pdf";
+			}
 			// The BOCR.* temp folders are also removed when the watchers are initialised.
 			string tempFolder = Path.Combine(Path.GetTempPath(), "BOCR." + Guid.NewGuid().ToString("N"));
 			try
