@@ -20,7 +20,7 @@ using ZXing.Common;
 
 namespace BarcodeOCR.Tests
 {
-    /// <summary>Makes the tests' files, configurations and folders. Page n of a made file is 320 x (300 + 20 n) pixels at 72 dpi, so an output's page sizes tell which source pages it holds.</summary>
+    /// <summary>Makes the tests' files, configurations and folders. Page n of a made file is 320 x (300 + 20 n) pixels, so an output's page proportions tell which source pages it holds.</summary>
     internal static class TestFiles
     {
         /// <summary>A fresh folder with In/, Out/ and Error/ inside.</summary>
@@ -63,10 +63,12 @@ namespace BarcodeOCR.Tests
                     string[] parts = code.Split(new[] { ':' }, 2);
                     BarcodeFormat format = parts.Length == 2 ? (BarcodeFormat)Enum.Parse(typeof(BarcodeFormat), parts[0]) : BarcodeFormat.CODE_128;
                     bool square = format != BarcodeFormat.CODE_128;
-                    BarcodeWriter writer = new BarcodeWriter { Format = format, Options = new EncodingOptions { Width = square ? 120 : 280, Height = square ? 120 : 80, Margin = 4 } };
+                    BarcodeWriter writer = new BarcodeWriter { Format = format, Options = new EncodingOptions { Width = square ? 200 : 280, Height = square ? 200 : 80, Margin = 4 } };
                     using (Bitmap symbol = writer.Write(parts[parts.Length - 1]))
+                    {
                         g.DrawImage(symbol, 20, y, symbol.Width, symbol.Height);
-                    y += 140;
+                        y += symbol.Height + 20;
+                    }
                 }
             }
             return page;
@@ -126,14 +128,14 @@ namespace BarcodeOCR.Tests
         {
             if (Path.GetExtension(path).ToLower() == ".pdf")
                 using (PdfSharp.Pdf.PdfDocument document = PdfReader.Open(path, PdfDocumentOpenMode.Import))
-                    return document.Pages.Cast<PdfSharp.Pdf.PdfPage>().Select(p => (int)Math.Round((p.Height.Point - 300) / 20)).ToList();
+                    return document.Pages.Cast<PdfSharp.Pdf.PdfPage>().Select(p => (int)Math.Round((p.Height.Point * 320 / p.Width.Point - 300) / 20)).ToList();
             List<int> pages = new List<int>();
             using (Image image = Image.FromFile(path))
             {
                 for (int i = 0; i < TiffPageCounter.CountFrames(image); i++)
                 {
                     image.SelectActiveFrame(FrameDimension.Page, i);
-                    pages.Add((image.Height - 300) / 20);
+                    pages.Add((int)Math.Round((image.Height * 320.0 / image.Width - 300) / 20));
                 }
             }
             return pages;

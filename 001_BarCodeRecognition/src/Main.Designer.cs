@@ -66,7 +66,7 @@ namespace BarCodeRecognition
             this.licenceMenuItem});
             this.mainMenuStrip.Location = new System.Drawing.Point(0, 0);
             this.mainMenuStrip.Name = "mainMenuStrip";
-            this.mainMenuStrip.Size = new System.Drawing.Size(560, 24);
+            this.mainMenuStrip.Size = new System.Drawing.Size(660, 24);
             //
             // activateMenuItem
             //
@@ -94,7 +94,7 @@ namespace BarCodeRecognition
             //
             // maintenanceWarningPictureBox
             //
-            this.maintenanceWarningPictureBox.Location = new System.Drawing.Point(290, 36);
+            this.maintenanceWarningPictureBox.Location = new System.Drawing.Point(12, 252);
             this.maintenanceWarningPictureBox.Name = "maintenanceWarningPictureBox";
             this.maintenanceWarningPictureBox.Size = new System.Drawing.Size(16, 16);
             this.maintenanceWarningPictureBox.Image = BlankImage(System.Drawing.Color.Orange);
@@ -102,7 +102,7 @@ namespace BarCodeRecognition
             //
             // maintenanceWarningLabel
             //
-            this.maintenanceWarningLabel.Location = new System.Drawing.Point(312, 36);
+            this.maintenanceWarningLabel.Location = new System.Drawing.Point(36, 252);
             this.maintenanceWarningLabel.Name = "maintenanceWarningLabel";
             this.maintenanceWarningLabel.Size = new System.Drawing.Size(236, 20);
             this.maintenanceWarningLabel.Text = "";
@@ -110,7 +110,7 @@ namespace BarCodeRecognition
             //
             // maintenanceLinkLabel
             //
-            this.maintenanceLinkLabel.Location = new System.Drawing.Point(312, 60);
+            this.maintenanceLinkLabel.Location = new System.Drawing.Point(36, 272);
             this.maintenanceLinkLabel.Name = "maintenanceLinkLabel";
             this.maintenanceLinkLabel.Size = new System.Drawing.Size(236, 20);
             this.maintenanceLinkLabel.Text = "";
@@ -120,7 +120,7 @@ namespace BarCodeRecognition
             //
             this.statusLabel.Location = new System.Drawing.Point(12, 110);
             this.statusLabel.Name = "statusLabel";
-            this.statusLabel.Size = new System.Drawing.Size(536, 20);
+            this.statusLabel.Size = new System.Drawing.Size(316, 20);
             this.statusLabel.Text = "";
             //
             // step1PictureBox
@@ -140,7 +140,7 @@ namespace BarCodeRecognition
             //
             this.detailLabel1.Location = new System.Drawing.Point(192, 140);
             this.detailLabel1.Name = "detailLabel1";
-            this.detailLabel1.Size = new System.Drawing.Size(356, 20);
+            this.detailLabel1.Size = new System.Drawing.Size(136, 20);
             this.detailLabel1.Text = "";
             //
             // step2PictureBox
@@ -160,7 +160,7 @@ namespace BarCodeRecognition
             //
             this.detailLabel2.Location = new System.Drawing.Point(192, 168);
             this.detailLabel2.Name = "detailLabel2";
-            this.detailLabel2.Size = new System.Drawing.Size(356, 20);
+            this.detailLabel2.Size = new System.Drawing.Size(136, 20);
             this.detailLabel2.Text = "";
             //
             // step3PictureBox
@@ -180,7 +180,7 @@ namespace BarCodeRecognition
             //
             this.detailLabel3.Location = new System.Drawing.Point(192, 196);
             this.detailLabel3.Name = "detailLabel3";
-            this.detailLabel3.Size = new System.Drawing.Size(356, 20);
+            this.detailLabel3.Size = new System.Drawing.Size(136, 20);
             this.detailLabel3.Text = "";
             //
             // step4PictureBox
@@ -200,49 +200,49 @@ namespace BarCodeRecognition
             //
             this.detailLabel4.Location = new System.Drawing.Point(192, 224);
             this.detailLabel4.Name = "detailLabel4";
-            this.detailLabel4.Size = new System.Drawing.Size(356, 20);
+            this.detailLabel4.Size = new System.Drawing.Size(136, 20);
             this.detailLabel4.Text = "";
             //
             // lblBarcode
             //
-            this.lblBarcode.Location = new System.Drawing.Point(12, 260);
+            this.lblBarcode.Location = new System.Drawing.Point(340, 40);
             this.lblBarcode.Name = "lblBarcode";
-            this.lblBarcode.Size = new System.Drawing.Size(536, 20);
+            this.lblBarcode.Size = new System.Drawing.Size(300, 20);
             this.lblBarcode.Text = "";
             //
             // lblData
             //
-            this.lblData.Location = new System.Drawing.Point(12, 284);
+            this.lblData.Location = new System.Drawing.Point(340, 64);
             this.lblData.Name = "lblData";
-            this.lblData.Size = new System.Drawing.Size(536, 20);
+            this.lblData.Size = new System.Drawing.Size(300, 20);
             this.lblData.Text = "";
             //
             // lblLastRead
             //
-            this.lblLastRead.Location = new System.Drawing.Point(12, 308);
+            this.lblLastRead.Location = new System.Drawing.Point(340, 88);
             this.lblLastRead.Name = "lblLastRead";
-            this.lblLastRead.Size = new System.Drawing.Size(536, 20);
+            this.lblLastRead.Size = new System.Drawing.Size(300, 20);
             this.lblLastRead.Text = "";
             //
             // lblStatus
             //
-            this.lblStatus.Location = new System.Drawing.Point(12, 332);
+            this.lblStatus.Location = new System.Drawing.Point(340, 112);
             this.lblStatus.Name = "lblStatus";
-            this.lblStatus.Size = new System.Drawing.Size(536, 20);
+            this.lblStatus.Size = new System.Drawing.Size(300, 20);
             this.lblStatus.Text = "";
             //
             // lblDeviceMessage
             //
-            this.lblDeviceMessage.Location = new System.Drawing.Point(12, 356);
+            this.lblDeviceMessage.Location = new System.Drawing.Point(340, 136);
             this.lblDeviceMessage.Name = "lblDeviceMessage";
-            this.lblDeviceMessage.Size = new System.Drawing.Size(536, 36);
+            this.lblDeviceMessage.Size = new System.Drawing.Size(300, 36);
             this.lblDeviceMessage.Text = "";
             //
             // lblDeviceMessage2
             //
-            this.lblDeviceMessage2.Location = new System.Drawing.Point(12, 396);
+            this.lblDeviceMessage2.Location = new System.Drawing.Point(340, 176);
             this.lblDeviceMessage2.Name = "lblDeviceMessage2";
-            this.lblDeviceMessage2.Size = new System.Drawing.Size(536, 36);
+            this.lblDeviceMessage2.Size = new System.Drawing.Size(300, 52);
             this.lblDeviceMessage2.Text = "";
             //
             // doneImagePictureBox
@@ -270,7 +270,7 @@ namespace BarCodeRecognition
             //
             // Main
             //
-            this.ClientSize = new System.Drawing.Size(560, 440);
+            this.ClientSize = new System.Drawing.Size(660, 300);
             this.Controls.Add(this.mainMenuStrip);
             this.Controls.Add(this.licenceTypeLabel);
             this.Controls.Add(this.licenceInfoLabel);

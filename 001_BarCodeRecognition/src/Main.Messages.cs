@@ -67,10 +67,18 @@ namespace BarCodeRecognition
             ShowStep3();
         }
 
-        /// <summary>Restarts the program; called from the pipe thread, so it runs on the form's thread.</summary>
+        /// <summary>
+        /// Restarts the program. Called from the pipe thread, so it runs on the form's thread; under
+        /// Mono, Application.Exit leaves the message loop running while the activation dialog is
+        /// open, so the process then ends itself.
+        /// </summary>
         private void ApplicationRestart()
         {
-            BeginInvoke(new MethodInvoker(Application.Restart));
+            BeginInvoke(new MethodInvoker(() =>
+            {
+                Application.Restart();
+                Environment.Exit(0);
+            }));
         }
     }
 }

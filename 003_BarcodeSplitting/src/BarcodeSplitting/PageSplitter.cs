@@ -19,13 +19,13 @@ namespace BarcodeSplitting
 
 internal  static  void SplitDocument ( ContractsModels . QueueData  queueData ,  ContractsModels . CustomBarcode [ ]  barcodes ,  int  pageCount )
 		{
-			// With no barcodes at all, the whole file becomes one error part covering pages 0 to
-			// pageCount-1; this path does not reach the page loop.
+			// With no barcodes at all, the whole file becomes one error part covering pages 1 to
+			// pageCount; this path does not reach the page loop.
 			if  ( ! barcodes . Any (  )  )
 				{
 					UiProgressReporter . Report (  Path . GetFileName (  queueData . FilePath  )  ,  1 , 0x7F1 , @"No Barcode Found On any page"  ) ;
 
-					var  modelPage  =  Enumerable . Range ( 0 , pageCount ) . ToList (  )  ;
+					var  modelPage  =  Enumerable . Range ( 1 , pageCount ) . ToList (  )  ;
 
 
 					var  newSplitModel = new  SplitCommandTableModel ( "" ,  modelPage . ToList (  )  ,  true )  {
@@ -62,6 +62,8 @@ internal  static  void SplitDocument ( ContractsModels . QueueData  queueData , 
 					Logger2 . Log (  @"Barcode List Found Split Performing"  )  ;
 					Logger2 . Log (  @"Split to Page # or BEFORE Page # "+  pageCount + @": Barcode values are: "  )  ;
 				}
+            // The rules below count pages from 0; the barcodes and the writers count from 1.
+            barcodes = barcodes . Select ( x => new ContractsModels . CustomBarcode { BarcodeString = x . BarcodeString , Page = x . Page - 1 , Type = x . Type , SourceInformation = x . SourceInformation } ) . ToArray ( ) ;
             // Sorting first matters because the FirstOrDefault lookups below return the first
             // match in comparer order when a page has more than one barcode.
             Array . Sort ( barcodes , new  CustomBarcodeComparer (  )  )  ;
@@ -229,6 +231,7 @@ internal  static  void SplitDocument ( ContractsModels . QueueData  queueData , 
 				UiProgressReporter . Report (  Path . GetFileName (  queueData . FilePath  )  ,  1 , 0x7FD , splitData . Count ( x  =>  x . IsErrorDocument ) + StringTable . ReadString ( 12900 ) +  splitData . Count ( x  =>  !x . IsErrorDocument )  )  ;
 
 
+				splitData . ForEach ( x => x . PageNumbers = x . PageNumbers . Select ( p => p + 1 ) . ToList ( ) ) ;
 				for ( int  i  =  0 ;  i < splitData . Count ;  i  +=  1 )
 				{
 					var  data = splitData [ i ] ;
