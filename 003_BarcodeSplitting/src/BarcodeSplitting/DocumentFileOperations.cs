@@ -26,7 +26,6 @@ namespace BarcodeSplitting
         internal const string ResultLogFileName = "ResultLog.csv";
 
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
-        private static readonly object ResultLogLock = new object();
 
         /// <summary>
         /// Status lines of the barcode reader for the current run.
@@ -209,23 +208,8 @@ namespace BarcodeSplitting
         internal static void WriteResultLog(ConfigurationData config, bool isErrorDocument, string sourceFilePath, string outputFilePath, int pages, int removedPages, string reason, string barcode)
         {
             string configName = config != null ? config.ConfigurationName : "";
-            string path = Path.Combine(Logger2.LogDirectory, ResultLogFileName);
-            lock (ResultLogLock)
-            {
-                Directory.CreateDirectory(Logger2.LogDirectory);
-                if (!File.Exists(path))
-                    File.AppendAllText(path, "Time,Configuration,Source,Output,Barcode,IsError,Reason,Pages,RemovedPages" + Environment.NewLine);
-                File.AppendAllText(path, string.Join(",",
-                    UiProgressReporter.Csv(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")),
-                    UiProgressReporter.Csv(configName),
-                    UiProgressReporter.Csv(sourceFilePath),
-                    UiProgressReporter.Csv(outputFilePath),
-                    UiProgressReporter.Csv(barcode),
-                    isErrorDocument,
-                    UiProgressReporter.Csv(reason),
-                    pages,
-                    removedPages) + Environment.NewLine);
-            }
+            UiProgressReporter.AppendCsvLine(ResultLogFileName, "Time,Configuration,Source,Output,Barcode,IsError,Reason,Pages,RemovedPages",
+                configName, sourceFilePath, outputFilePath, barcode, isErrorDocument, reason, pages, removedPages);
             ProcessLog.WriteEntry(config, Path.GetFileName(sourceFilePath),
                 (isErrorDocument ? "Error document " : "Document ") + Path.GetFileName(outputFilePath) + (string.IsNullOrEmpty(barcode) ? "" : " (barcode '" + barcode + "')"));
         }

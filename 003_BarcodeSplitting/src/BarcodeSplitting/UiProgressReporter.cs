@@ -39,15 +39,7 @@ namespace BarcodeSplitting
         internal static void WriteLineToExcelErrorLog(string fileName, int code, int status, string message)
         {
             Report(fileName, code, status, message);
-            string path = Path.Combine(Logger2.LogDirectory, ResultCsvFileName);
-            lock (CsvLock)
-            {
-                Directory.CreateDirectory(Logger2.LogDirectory);
-                if (!File.Exists(path))
-                    File.AppendAllText(path, "Time,File,Code,Status,Message" + Environment.NewLine);
-                File.AppendAllText(path, string.Join(",",
-                    Csv(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")), Csv(fileName), code, status, Csv(message)) + Environment.NewLine);
-            }
+            AppendCsvLine(ResultCsvFileName, "Time,File,Code,Status,Message", fileName, code, status, message);
         }
 
         internal static void LogDocumentProcessingResult(string fileName, int errorReason, int status, string message)
@@ -56,9 +48,26 @@ namespace BarcodeSplitting
         }
 
         /// <summary>
-        /// Quotes a CSV field when it holds a comma, quote or line break.
+        /// Appends one line (the time, then the fields) to a CSV file in the log folder, writing
+        /// the header first when the file is new. Text fields are quoted when they hold a comma,
+        /// quote or line break.
         /// </summary>
-        internal static string Csv(string value)
+        internal static void AppendCsvLine(string csvFileName, string header, params object[] fields)
+        {
+            string path = Path.Combine(Logger2.LogDirectory, csvFileName);
+            string line = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            foreach (object field in fields)
+                line += "," + (field is string || field == null ? Csv((string)field) : field.ToString());
+            lock (CsvLock)
+            {
+                Directory.CreateDirectory(Logger2.LogDirectory);
+                if (!File.Exists(path))
+                    File.AppendAllText(path, header + Environment.NewLine);
+                File.AppendAllText(path, line + Environment.NewLine);
+            }
+        }
+
+        private static string Csv(string value)
         {
             value = value ?? "";
             if (value.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0)
