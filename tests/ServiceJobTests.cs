@@ -122,7 +122,7 @@ namespace BarcodeOCR.Tests
         [Theory]
         [InlineData("duplex", new[] { "A.pdf:1,2", "B.pdf:3,4" })]
         [InlineData("stacks", new[] { "A.pdf:1,2", "B.pdf:3,4" })]
-        [InlineData("rename", new[] { "A.tif:1,2,3,4" })]
+        [InlineData("rename", new[] { "A.pdf:1,2,3,4" })]
         [InlineData("single", new[] { "A.pdf:1", "B.pdf:3", "Error/Undefined-1.pdf:4", "Error/Undefined.pdf:2" })]
         [InlineData("gaps", new[] { "A.pdf:2", "B.pdf:4" })]
         [InlineData("missing", new[] { "A.pdf:1", "B.pdf:3", "Error/Undefined-1.pdf:4", "Error/Undefined.pdf:2" })]

@@ -52,9 +52,9 @@ namespace BarcodeSplitting
 		internal static int RecognizedPageCount = 0;
 
 		/// <summary>
-		/// Returns true for any path that does not end in ".pdf", so non-PDF inputs are treated the
-		/// same as signed files. If opening or reading the document throws, the initial value true
-		/// is returned, so a failure also counts as signed.
+		/// Returns false for any path that does not end in ".pdf", since only a PDF carries a digital
+		/// signature. If opening or reading the document throws, the initial value true is returned,
+		/// so a failure counts as signed.
 		/// </summary>
 		internal static bool HasDigitalSignature(string filePath)
 		{
@@ -65,7 +65,7 @@ namespace BarcodeSplitting
 				// The extension check ignores case, so ".PDF" and ".Pdf" are opened as PDFs too.
 				if (!filePath.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase))
 				{
-					return true;
+					return false;
 				}
 				else
 				{
