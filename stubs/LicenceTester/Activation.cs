@@ -17,10 +17,6 @@ namespace LicenceTester
 		/// <param name="errorText">The licence error to show.</param>
 		public Activation(bool licenceRequired, bool trialOffered, string errorText)
 		{
-			LicenceRequired = licenceRequired;
-			TrialOffered = trialOffered;
-			ErrorText = errorText ?? "";
-
 			Text = licenceRequired ? "Licence required" : "Licence";
 			FormBorderStyle = FormBorderStyle.FixedDialog;
 			StartPosition = FormStartPosition.CenterScreen;
@@ -31,7 +27,7 @@ namespace LicenceTester
 			_messageLabel = new Label
 			{
 				Name = "messageLabel",
-				Text = ErrorText,
+				Text = errorText ?? "",
 				Location = new Point(12, 12),
 				Size = new Size(396, 96)
 			};
@@ -58,24 +54,12 @@ namespace LicenceTester
 			CancelButton = closeButton;
 		}
 
-		public bool LicenceRequired { get; private set; }
-
-		public bool TrialOffered { get; private set; }
-
-		public string ErrorText { get; private set; }
-
 		/// <summary>Tries to activate: the licence refuses, and the dialog shows why.</summary>
-		public bool TryActivate()
-		{
-			Licence licence = new Licence();
-			bool verified = licence.Verify(false);
-			_messageLabel.Text = licence.LastErrorInReadableForm;
-			return verified;
-		}
-
 		private void ActivateButton_Click(object sender, EventArgs e)
 		{
-			TryActivate();
+			Licence licence = new Licence();
+			licence.Verify(false);
+			_messageLabel.Text = licence.LastErrorInReadableForm;
 		}
 	}
 }

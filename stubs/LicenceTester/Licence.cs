@@ -11,25 +11,16 @@ namespace LicenceTester
 	{
 		private const string Refusal = "No valid licence: the licence library is not part of this build.";
 
-		public Licence()
-		{
-			LastError = Refusal;
-		}
-
 		/// <summary>Checks the licence: always false. showDialog is ignored (the caller shows Activation).</summary>
 		public bool Verify(bool showDialog)
 		{
-			LastError = Refusal;
 			return false;
 		}
 
-		/// <summary>Why the last check failed.</summary>
-		public string LastError { get; private set; }
-
-		/// <summary>The last error as a sentence for the user.</summary>
+		/// <summary>Why the last check failed, as a sentence for the user.</summary>
 		public string LastErrorInReadableForm
 		{
-			get { return LastError; }
+			get { return Refusal; }
 		}
 
 		public bool IsTrial

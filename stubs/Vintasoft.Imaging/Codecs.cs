@@ -18,13 +18,10 @@ namespace Vintasoft.Imaging.Codecs.Encoders
 	/// <summary>The base of the encoders that ImageCollection.SaveSync takes.</summary>
 	public abstract class EncoderBase : IDisposable
 	{
+		/// <summary>createNewFile is not read: this stand-in always writes the file anew.</summary>
 		protected EncoderBase(bool createNewFile)
 		{
-			CreateNewFile = createNewFile;
 		}
-
-		/// <summary>Kept as given; this stand-in always writes the file anew.</summary>
-		public bool CreateNewFile { get; set; }
 
 		public void Dispose()
 		{

@@ -93,16 +93,7 @@ namespace Vintasoft.Imaging.Pdf
 	{
 		public PdfOptimizeSettings(PdfCompression colorCompression, PdfCompression grayscaleCompression, PdfCompression bitonalCompression)
 		{
-			ColorCompression = colorCompression;
-			GrayscaleCompression = grayscaleCompression;
-			BitonalCompression = bitonalCompression;
 		}
-
-		public PdfCompression ColorCompression { get; private set; }
-
-		public PdfCompression GrayscaleCompression { get; private set; }
-
-		public PdfCompression BitonalCompression { get; private set; }
 	}
 }
 
@@ -375,22 +366,7 @@ namespace Vintasoft.Imaging.Pdf.Security
 	{
 		public EncryptionSystem(EncryptionAlgorithm algorithm, int keyLength, string userPassword, string ownerPassword, UserAccessPermissions permissions)
 		{
-			Algorithm = algorithm;
-			KeyLength = keyLength;
-			UserPassword = userPassword;
-			OwnerPassword = ownerPassword;
-			Permissions = permissions;
 		}
-
-		public EncryptionAlgorithm Algorithm { get; private set; }
-
-		public int KeyLength { get; private set; }
-
-		public string UserPassword { get; private set; }
-
-		public string OwnerPassword { get; private set; }
-
-		public UserAccessPermissions Permissions { get; private set; }
 	}
 }
 
@@ -431,21 +407,11 @@ namespace Vintasoft.Imaging.Pdf.Tree.DigitalSignatures
 	{
 		public TimestampAuthorityWebClient(string url)
 		{
-			Url = url;
 		}
 
 		public TimestampAuthorityWebClient(string url, string username, string password)
 		{
-			Url = url;
-			Username = username;
-			Password = password;
 		}
-
-		public string Url { get; private set; }
-
-		public string Username { get; private set; }
-
-		public string Password { get; private set; }
 
 		public string HashAlgorithmName { get; set; }
 	}
@@ -454,13 +420,7 @@ namespace Vintasoft.Imaging.Pdf.Tree.DigitalSignatures
 	{
 		public PdfPkcsSignatureCreationParams(X509Certificate2 certificate, bool addCertificateChain)
 		{
-			Certificate = certificate;
-			AddCertificateChain = addCertificateChain;
 		}
-
-		public X509Certificate2 Certificate { get; private set; }
-
-		public bool AddCertificateChain { get; private set; }
 
 		public TimestampAuthorityWebClient TimestampAuthorityClient { get; set; }
 

@@ -313,15 +313,9 @@ namespace Vintasoft.Imaging.Pdf
 		public PdfFormat(string version, bool compressedCrossReferenceTable, bool binaryFormat)
 		{
 			Version = version;
-			CompressedCrossReferenceTable = compressedCrossReferenceTable;
-			BinaryFormat = binaryFormat;
 		}
 
 		public string Version { get; private set; }
-
-		public bool CompressedCrossReferenceTable { get; private set; }
-
-		public bool BinaryFormat { get; private set; }
 
 		public override string ToString()
 		{
