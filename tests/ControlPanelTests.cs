@@ -74,7 +74,7 @@ namespace BarcodeOCR.Tests
         {
             string marker = Guid.NewGuid().ToString("N");
             Send(message);
-            Send("sync#3N9Restart#barcode#" + marker);
+            Send("sync#suspend#barcode#" + marker);
             WaitFor(Field<Label>("lblBarcode"), marker);
         }
 
@@ -111,35 +111,45 @@ namespace BarcodeOCR.Tests
         [Fact]
         public void TooFewFields_MessageDroppedBeforeItsAction()
         {
-            Call(fixture.Form, "ResetSteps");
             Field<Label>("lblData").Text = "-";
-            SendAndSync("D-few#read");
+            Field<Label>("statusLabel").Text = "-";
+            SendAndSync("D-few#hold");
             Assert.Equal("-", Field<Label>("lblData").Text);
-            Assert.Same(Field<PictureBox>("pendingImagePictureBox").Image, Field<PictureBox>("step1PictureBox").Image);
+            Assert.Equal("-", Field<Label>("statusLabel").Text);
+        }
+
+        [Fact]
+        public void Hold_ResetsTheStepsWithoutRestarting()
+        {
+            Call(fixture.Form, "ShowStep3");
+            string marker = Guid.NewGuid().ToString("N");
+            Send("D-hold#hold#barcode#" + marker);
+            WaitFor(Field<Label>("lblBarcode"), marker);
+            Assert.Same(Field<PictureBox>("pendingImagePictureBox").Image, Field<PictureBox>("step3PictureBox").Image);
         }
 
         [Fact]
         public void TooFewFieldsForItsSource_LabelsKept()
         {
             Field<Label>("lblData").Text = "-";
-            SendAndSync("D-short#3N9Restart#Property#2");
+            SendAndSync("D-short#suspend#Property#2");
             Assert.Equal("-", Field<Label>("lblData").Text);
         }
 
         // '|' in the expected text stands for a line break.
         [Theory]
-        [InlineData("D#3N9Restart#barcode#B-4711", "lblBarcode", "B-4711")]
-        [InlineData("D-3N9-ABCDEFGHIJKLMNOPQRSTUVWXYZ#3N9Restart#3N9", "lblData", "Data: D-3N9-ABCDEFGHIJKLMNOPQR")]
-        [InlineData("D-App#3N9Restart#App#7", "lblLastRead", "Waiting (1): 7")]
-        [InlineData("D-Prop#3N9Restart#Property#2#9", "lblLastRead", "Waiting (2): 9")]
-        [InlineData("D-Busy#3N9Restart#Busy#hello", "lblLastRead", "Message of the day: hello")]
-        [InlineData("D-BN#3N9Restart#BusyNumber", "lblStatus", "Busy: 0 of 1")]
-        [InlineData("D-BNP#3N9Restart#BusyNumberPlus#10#3", "lblStatus", "Busy: 3 of 10")]
-        [InlineData("D-DM#3N9Restart#DeviceMessage#ABCDEFGHIJKLMNOPQRST#b#c#d", "lblDeviceMessage", "ABCDEFGHIJKLMNOP (b)|c d")]
-        [InlineData("D-Idle#3N9Restart#IdleLong#12s", "lblDeviceMessage2", "Idle:|12s")]
-        [InlineData("D-LRT#3N9Restart#lastreadtime#2#30s", "lblDeviceMessage2", "Read 3: waiting 30s")]
-        [InlineData("D-H#3N9Restart#history#H1", "lblDeviceMessage2", "Last read: H1|Undeferred: 0, deferred: 0| ()")]
-        [InlineData("D-C#3N9Restart#command", "lblStatus", "")]
+        [InlineData("D#suspend#barcode#B-4711", "lblBarcode", "B-4711")]
+        [InlineData("D-3N9-ABCDEFGHIJKLMNOPQRSTUVWXYZ#suspend#3N9", "lblData", "Data: D-3N9-ABCDEFGHIJKLMNOPQR")]
+        [InlineData("D-App#suspend#App#7", "lblLastRead", "Waiting (1): 7")]
+        [InlineData("D-Prop#suspend#Property#2#9", "lblLastRead", "Waiting (2): 9")]
+        [InlineData("D-Busy#suspend#Busy#hello", "lblLastRead", "Message of the day: hello")]
+        [InlineData("D-BN#suspend#BusyNumber", "lblStatus", "Busy: 0 of 1")]
+        [InlineData("D-BNP#suspend#BusyNumberPlus#10#3", "lblStatus", "Busy: 3 of 10")]
+        [InlineData("D-DM#suspend#DeviceMessage#ABCDEFGHIJKLMNOPQRST#b#c#d", "lblDeviceMessage", "ABCDEFGHIJKLMNOP (b)|c d")]
+        [InlineData("D-Idle#suspend#IdleLong#12s", "lblDeviceMessage2", "Idle:|12s")]
+        [InlineData("D-LRT#suspend#lastreadtime#2#30s", "lblDeviceMessage2", "Read 3: waiting 30s")]
+        [InlineData("D-H#suspend#history#H1", "lblDeviceMessage2", "Last read: H1|Undeferred: 0, deferred: 0| ()")]
+        [InlineData("D-C#suspend#command", "lblStatus", "")]
         public void EachSourceSetsItsLabelFromItsFields(string message, string label, string expected)
         {
             Field<Label>(label).Text = "-";

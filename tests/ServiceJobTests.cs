@@ -116,6 +116,10 @@ namespace BarcodeOCR.Tests
             Assert.Equal("barcode", barcodes[0].Type);
             Assert.Contains(barcodes.TakeWhile(b => b.Type == "barcode"), b => b.BarcodeString == "AZ-1");
             Assert.Equal("CODE-2", barcodes.Last().BarcodeString);
+            // A multi-page TIFF is read frame by frame, each frame through a stream of its own.
+            string tiff = Tiff(Path.Combine(In, "aztec.tif"), new[] { "CODE-3" }, new string[0]);
+            List<CustomBarcode> frames = new AztecBarcodeSearcher().ReadBarcodes(Queued(Config(Root, c => c.BarCodeType = "Aztec,CODE_128"), tiff), true, null);
+            Assert.Contains(frames, b => b.BarcodeString == "CODE-3" && b.Page == 1);
         }
 
         /// <summary>S8: an image file split by each mode, from behind the monthly page limit: the barcodes read as ProcessFile reads them, then the mode's splitter.</summary>
@@ -226,8 +230,11 @@ namespace BarcodeOCR.Tests
             Assert.False(service.ValidateIfAllNetworkFoldersStillExist(false));
 
             SetField(service, "_lastCheckForAvailableNetworkFolders", DateTime.Now.AddMinutes(-6));
+            System.Timers.Timer before = Field<System.Timers.Timer>(service, "_splitDocumentsTimer");
+            before.Start();
             Call(service, "_splitDocumentsTimer_Elapsed", null, null);
             Field<System.Timers.Timer>(service, "_splitDocumentsTimer").Stop();
+            Assert.False(before.Enabled);
             Assert.Equal(new[] { "lost.pdf" }, Queue(service));
         }
 
@@ -342,8 +349,13 @@ namespace BarcodeOCR.Tests
         public void S14_StatusEndpoint_SendsQueueOnEachChangeAndOneFilesEntries()
         {
             QueueListener listener = new QueueListener();
-            var factory = new System.ServiceModel.DuplexChannelFactory<BarcodeOCR.Core.Status.ICommunication>(new System.ServiceModel.InstanceContext(listener),
+            Func<QueueListener, System.ServiceModel.DuplexChannelFactory<BarcodeOCR.Core.Status.ICommunication>> connect = client => new System.ServiceModel.DuplexChannelFactory<BarcodeOCR.Core.Status.ICommunication>(new System.ServiceModel.InstanceContext(client),
                 new System.ServiceModel.NetTcpBinding(System.ServiceModel.SecurityMode.None), new System.ServiceModel.EndpointAddress(BarcodeOCR.Core.Status.ServicePipe.DefaultAddress));
+            // A client that registered and went away first does not keep the queue from the others.
+            var gone = connect(new QueueListener());
+            gone.CreateChannel().RegisterForQueueChanges();
+            gone.Abort();
+            var factory = connect(listener);
             try
             {
                 BarcodeOCR.Core.Status.ICommunication channel = factory.CreateChannel();

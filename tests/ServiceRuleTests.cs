@@ -28,6 +28,7 @@ namespace BarcodeOCR.Tests
         [InlineData("stacks", 2, "", "", "Error/Undefined.pdf:1,2")]
         [InlineData("rename", 3, "F@1# A@2 G@3#", "", "G/A.pdf:1,2,3")]
         [InlineData("rename", 3, "", "original tiff", "stack.tif:1,2,3")]
+        [InlineData("rename", 2, "F@1#", "original", "F/stack.pdf:1,2")]
         [InlineData("single", 4, "F@1# A@2 B@4", "", "F/A.pdf:2|F/B.pdf:4|Error/Undefined.pdf:3")]
         [InlineData("single", 2, "", "", "Error/Undefined-1.pdf:2|Error/Undefined.pdf:1")]
         [InlineData("gaps", 5, "A@2 B@4", "", "A.pdf:3|B.pdf:5|Error/Undefined.pdf:1")]
@@ -41,6 +42,7 @@ namespace BarcodeOCR.Tests
         [InlineData("sequence", 4, "A@1 C@1 B@3", "", "A.pdf:1,2|B.pdf:3,4|C.pdf:1,2")]
         [InlineData("sequence", 2, "", "", "Error/Undefined.pdf:1,2")]
         [InlineData("duplex", 2, "", "", "Error/Undefined.pdf:1,2")]
+        [InlineData("duplex", 4, "A@1 C@1 B@3", "", "A.pdf:1,2|B.pdf:3,4")]
         public void SplitRules(string mode, int pages, string codes, string options, string expected)
         {
             ConfigurationData config = Config(Root, c =>
@@ -59,6 +61,19 @@ namespace BarcodeOCR.Tests
             QueueData qd = Queued(config, BlankTiff(Path.Combine(In, "stack.tif"), pages));
             ServiceJobTests.SplitBy(mode, qd, barcodes, pages);
             Assert.Equal(expected, string.Join("|", Outputs(Out).Concat(Outputs(Err).Select(o => "Error/" + o))));
+        }
+
+        /// <summary>With no barcode, the rule's whole result is the error document and its one result line.</summary>
+        [Theory]
+        [InlineData("gaps")]
+        [InlineData("grouped")]
+        [InlineData("sequence")]
+        public void NoBarcodes_OnlyTheErrorDocumentsResultLine(string mode)
+        {
+            string csv = Path.Combine(Logger2.LogDirectory, UiProgressReporter.ResultCsvFileName);
+            int before = File.Exists(csv) ? File.ReadAllLines(csv).Length : 0;
+            ServiceJobTests.SplitBy(mode, Queued(Config(Root), BlankTiff(Path.Combine(In, "stack.tif"), 2)), new CustomBarcode[0], 2);
+            Assert.Single(File.ReadAllLines(csv).Skip(before));
         }
 
         [Fact]
@@ -121,17 +136,29 @@ namespace BarcodeOCR.Tests
             Assert.Equal(duplicates == "id", File.Exists(Path.Combine(Err, "scan.pdf")));
         }
 
-        /// <summary>A name with a path character (invalid characters kept) or a subfolder leading out of the destination sends the document to the error folder.</summary>
+        /// <summary>A name with a path character (invalid characters kept), a subfolder leading out of the destination or a script's file name with folders sends the document to the error folder, and its error name stays inside it.</summary>
         [Theory]
-        [InlineData("a/b", "")]
-        [InlineData("A", "../outside")]
-        public void NamesLeavingTheDestination_GoToErrorFolder(string barcode, string subFolder)
+        [InlineData("a/b", "", null, "ImageDocumentError.pdf")]
+        [InlineData("..\\b", "", null, "ImageDocumentError.pdf")]
+        [InlineData("A", "../outside", null, "ImageDocumentError.pdf")]
+        [InlineData("A", "", "../../outside", "outside.pdf")]
+        public void NamesLeavingTheDestination_GoToErrorFolder(string barcode, string subFolder, string fileName, string expected)
         {
             SplitCommandTableModel command = FileNameBuilder.AssignOutputPath(Queued(Config(Root), Path.Combine(In, "scan.pdf")),
-                new SplitCommandTableModel(barcode, new List<int> { 1 }, false) { OutputSubFolder = subFolder });
+                new SplitCommandTableModel(barcode, new List<int> { 1 }, false) { OutputSubFolder = subFolder, FileNameWithExtension = fileName });
             Assert.True(command.IsErrorDocument);
-            Assert.Equal(Path.Combine(Err, "ImageDocumentError.pdf"), Path.GetFullPath(command.FullOutputPath));
+            Assert.Equal(Path.Combine(Err, expected), Path.GetFullPath(command.FullOutputPath));
             Assert.False(Directory.Exists(Path.Combine(Root, "outside")));
+        }
+
+        /// <summary>A replacement's page tokens count as the prefix and suffix do: by page when the document is separated by page.</summary>
+        [Fact]
+        public void Replacements_PageTokensFollowSeparationByPage()
+        {
+            ConfigurationData config = Config(Root, c => c.FileNameReplacements.Add(new Replacement { Source = "X", Destination = "#DOCPAGENUMBER#" }));
+            Func<int> name = () => int.Parse(Path.GetFileNameWithoutExtension(FileNameBuilder.AssignOutputPath(Queued(config, Path.Combine(In, "scan.pdf")), new SplitCommandTableModel("X", new List<int> { 1 }, false), true).FullOutputPath));
+            int first = name();
+            Assert.Equal(first + 1, name());
         }
 
         [Fact]
@@ -169,6 +196,16 @@ namespace BarcodeOCR.Tests
             Assert.Empty(Queue(service));
             Assert.Equal(new[] { name }, Files(In));
             Assert.Empty(Files(Err));
+        }
+
+        [Fact]
+        public void Queue_ConfigurationWithoutWriteRightsSkipped_OthersWatched()
+        {
+            PdfIn("scan.pdf", new[] { "INV-1" });
+            string other = NewRoot();
+            SplitDocuments service = Watch(Config(other, c => c.ErrorFolderPath = Path.Combine(other, "Missing") + "/"), Config(Root));
+            Assert.Equal(new[] { "scan.pdf" }, Queue(service));
+            Directory.Delete(other, true);
         }
 
         [Fact]

@@ -45,7 +45,7 @@ namespace BarCodeRecognition
                 {
                     RepeatRead();
                 }
-                else if (type == "hold")
+                else if (type == "3N9Restart")
                 {
                     ApplicationRestart();
                 }
@@ -55,8 +55,8 @@ namespace BarCodeRecognition
                 }
                 else if (type != "3N9Restart")
                 {
-                    // Any type not matched above, including an empty one, falls through to Hold;
-                    // only "3N9Restart" runs no action.
+                    // Any type not matched above, "hold" as well as an unknown or empty one, falls
+                    // through to Hold.
                     Hold();
                 }
 

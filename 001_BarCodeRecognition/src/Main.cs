@@ -255,7 +255,7 @@ namespace BarCodeRecognition
             this.step2Label.Font = new Font(this.step2Label.Font, FontStyle.Regular);
             this.step2PictureBox.Image = this.doneImagePictureBox.Image;
             this.step4Label.Font = new Font(this.step4Label.Font, FontStyle.Regular);
-            this.step4PictureBox.Image = this.doneImagePictureBox.Image;
+            this.step4PictureBox.Image = this.pendingImagePictureBox.Image;
             this.step3Label.Font = new Font(this.step4Label.Font, FontStyle.Bold);
             this.step3PictureBox.Image = this.activeImagePictureBox.Image;
         }
@@ -274,7 +274,7 @@ namespace BarCodeRecognition
 
         private static string Truncate(string text, int maxLength)
         {
-            if (text.Length >= maxLength)
+            if (text.Length > maxLength)
                 return text.Substring(0, maxLength) + A.StringTable.Get(5175);
             else
                 return text;

@@ -41,11 +41,9 @@ namespace Aspose.BarCode.BarCodeRecognition
 		{
 		}
 
-		/// <summary>Reads the image in the stream from its start; the stream stays the caller's.</summary>
+		/// <summary>Reads the image in the stream from its current position; the stream stays the caller's.</summary>
 		public BarCodeReader(Stream stream, BarCodeReadType readType)
 		{
-			if (stream.CanSeek)
-				stream.Position = 0;
 			MemoryStream copy = new MemoryStream();
 			stream.CopyTo(copy);
 			copy.Position = 0;

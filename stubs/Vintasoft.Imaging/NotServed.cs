@@ -154,6 +154,15 @@ namespace Vintasoft.Imaging.Pdf.Processing
 		{
 			throw NotServed.Work("PDF conformance conversion");
 		}
+
+		public PdfCompression LzwFixupCompression { get; set; }
+
+		public string OutputFilename { get; set; }
+
+		public ConversionProfileResult Convert(PdfDocument document, ProcessingState state)
+		{
+			throw NotServed.Work("PDF conformance conversion");
+		}
 	}
 }
 
@@ -161,16 +170,7 @@ namespace Vintasoft.Imaging.Pdf.Processing.PdfA
 {
 	public class PdfA3bConverter : PdfDocumentConverter
 	{
-		public PdfCompression LzwFixupCompression { get; set; }
-
-		public string OutputFilename { get; set; }
-
 		public bool Convert(PdfDocument document)
-		{
-			throw NotServed.Work("PDF/A conversion");
-		}
-
-		public ConversionProfileResult Convert(PdfDocument document, ProcessingState state)
 		{
 			throw NotServed.Work("PDF/A conversion");
 		}

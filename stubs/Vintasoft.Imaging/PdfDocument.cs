@@ -118,6 +118,9 @@ namespace Vintasoft.Imaging.Pdf
 			set { throw NotServed.Work("Interactive forms"); }
 		}
 
+		/// <summary>The encryption the document is saved with; saving is not served.</summary>
+		public Security.EncryptionSystem EncryptionSystem { get; set; }
+
 		public PdfFontManager FontManager
 		{
 			get { throw NotServed.Work("Fonts"); }

@@ -165,8 +165,11 @@ namespace BarcodeSplitting
                             MemoryStream ms = new MemoryStream();
                             multiPageTiffImageFile.Save(ms, ImageFormat.Tiff);
                             // This image is decoded from the stream only to take the page's width
-                            // and height. The barcode reader below reads the same stream.
+                            // and height. The barcode reader below reads the same stream, so it is
+                            // rewound before each read.
+                            ms.Position = 0;
                             var imageOfPage = Image.FromStream(ms);
+                            ms.Position = 0;
 
                             Logger2.LogMessage("Aspose Reader");
                             using (BarCodeReader reader = new BarCodeReader(ms,
@@ -298,6 +301,7 @@ namespace BarcodeSplitting
                                 // The page is encoded as JPEG into memory, because the barcode
                                 // reader is fed from a stream, not from the image object.
                                 pageImage.Save(ms, ImageFormat.Jpeg);
+                                ms.Position = 0;
 
                                 // Decode barcode
                                 using (BarCodeReader reader = new BarCodeReader(ms,

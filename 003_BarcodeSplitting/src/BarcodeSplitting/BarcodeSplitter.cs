@@ -52,6 +52,10 @@ namespace BarcodeSplitting
                 errorData.Add(new EATuple { Barcode = errorModel.BarcodeText, FilePath = errorModel.FullOutputPath, Result = !errorModel.IsErrorDocument });
 
                 DocumentFileOperations.CreateIndividualEventAttributes(queue.ConfigData, queue.FilePath, errorData);
+                Logger2.Log(Consts.END_RENAME_BUILDER);
+                Logger2.RemoveLogger(queue);
+                // The error document is the whole result, so the splitting below is not run.
+                return;
             }
             #endregion
 
@@ -236,6 +240,10 @@ namespace BarcodeSplitting
                 errorData.Add(new EATuple { Barcode = errorModel.BarcodeText, FilePath = errorModel.FullOutputPath, Result = !errorModel.IsErrorDocument });
 
                 DocumentFileOperations.CreateIndividualEventAttributes(queue.ConfigData, queue.FilePath, errorData);
+                Logger2.Log(Consts.END_RENAME_BUILDER);
+                Logger2.RemoveLogger(queue);
+                // The error document is the whole result, so the splitting below is not run.
+                return;
             }
             #endregion
 
@@ -616,6 +624,10 @@ namespace BarcodeSplitting
                 List<EATuple> errorData = new List<EATuple>();
                 errorData.Add(new EATuple { Barcode = errorModel.BarcodeText, FilePath = errorModel.FullOutputPath, Result = !errorModel.IsErrorDocument });
                 DocumentFileOperations.CreateIndividualEventAttributes(queue.ConfigData, queue.FilePath, errorData);
+                Logger2.Log(Consts.END_RENAME_BUILDER);
+                Logger2.RemoveLogger(queue);
+                // The error document is the whole result, so the splitting below is not run.
+                return;
             }
             #endregion
 

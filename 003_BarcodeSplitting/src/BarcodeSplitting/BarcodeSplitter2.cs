@@ -142,8 +142,11 @@ namespace BarcodeSplitting
                 Logger2.Write(StringTable.ReadString(14337));
                 Logger2.WriteQueueData(queueData);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // The failure is logged and reported in the process log.
+                Logger2.Error("Splitting into stacks failed for " + queueData.FilePath, ex);
+                ProcessLog.ErrorNotification(queueData.ConfigData, queueData.FilePath, ex.Message);
             }
         }
     }

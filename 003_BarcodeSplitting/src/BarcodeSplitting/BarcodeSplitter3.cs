@@ -56,8 +56,9 @@ namespace BarcodeSplitting
                 return;
             }
             // Picks the first barcode whose type is not the folder-separator type; if every
-            // barcode is a separator this is null and the BarcodeString reads below throw.
-            CustomBarcode customBarcode = barcodes.FirstOrDefault(new Func<CustomBarcode, bool>(barcode => barcode.Type != queueData.ConfigData.FolderSeperatorBarcodeType));
+            // barcode is a separator, the file is named with an empty barcode string, as when no
+            // barcode is read.
+            CustomBarcode customBarcode = barcodes.FirstOrDefault(new Func<CustomBarcode, bool>(barcode => barcode.Type != queueData.ConfigData.FolderSeperatorBarcodeType)) ?? new CustomBarcode { BarcodeString = "" };
             UiProgressReporter.Report(Path.GetFileName(queueData.FilePath), NumericConstants.GetValue(3192), NumericConstants.GetValue(3196), "患者様情報のバーコードが読み取れました。");
             // The subfolder is taken from the whole barcode set and page count, not only from the
             // chosen patient barcode.

@@ -27,7 +27,9 @@ internal static class BlankPageChecker
 
         // Only the first page is measured; the page count and square flag it returns are not used
         // here.
-        return GetNonBlankPercentage(new Bitmap(PdfPageRenderer.RenderPdfFilePage(pdfPath, pageCount, out pageCount, out isSquare)));
+        using (Image page = PdfPageRenderer.RenderPdfFilePage(pdfPath, pageCount, out pageCount, out isSquare))
+        using (Bitmap bitmap = new Bitmap(page))
+            return GetNonBlankPercentage(bitmap);
     }
 
     private static bool DetermineBlankByText(QueueData queueData,
@@ -101,12 +103,13 @@ internal static class BlankPageChecker
             BitmapData data = copy.LockBits(new Rectangle(0, 0, copy.Width, copy.Height), ImageLockMode.ReadOnly,
                 copy.PixelFormat);
             int stride = data.Stride;
+            int bytesPerPixel = Image.GetPixelFormatSize(copy.PixelFormat) / 8;
             unsafe
             {
                 byte* pixel = (byte*)(void*)data.Scan0;
-                // The row loop steps one byte per pixel and then skips the stride padding, so this
-                // offset is the padding left after Width bytes in each row.
-                int offset = stride - copy.Width * 1; // nOffset
+                // The row loop steps one whole pixel at a time and then skips the stride padding,
+                // so this offset is the padding left after Width pixels in each row.
+                int offset = stride - copy.Width * bytesPerPixel; // nOffset
                 for (int row = 0; row < copy.Height; ++row)
                 {
                     for (int column = 0; column < copy.Width; ++column)
@@ -122,7 +125,7 @@ internal static class BlankPageChecker
                             nonBlankPixels++;
                         }
 
-                        pixel += 1;
+                        pixel += bytesPerPixel;
                     }
 
                     pixel += offset;
@@ -131,6 +134,8 @@ internal static class BlankPageChecker
 
             copy.UnlockBits(data);
         }
+        // The resized bitmap was made here, so it is released here.
+        bitmap.Dispose();
 
 
         stopwatch.Stop();

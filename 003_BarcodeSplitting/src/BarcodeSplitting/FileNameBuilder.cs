@@ -159,7 +159,7 @@ namespace BarcodeSplitting
             // and Append is not subject to the rules; invalid-character replacement runs last and
             // covers everything.
             if (queue.ConfigData.FileNameReplacements.Count > 0)
-                ApplyFileNameReplacements(queue, ref outputFileName, page, false);
+                ApplyFileNameReplacements(queue, ref outputFileName, page, separateByPage);
             if (queue.ConfigData.Prepend)
                 outputFileName = GetReplacementName(queue, queue.ConfigData.PrependText, queue.FilePath, page, separateByPage) + outputFileName;
             if (queue.ConfigData.Append)
@@ -216,7 +216,9 @@ namespace BarcodeSplitting
             string fileToUse = queue.ConfigData.RenameFilesInErrorFolder ? Path.GetFileNameWithoutExtension(queue.FilePath) : GetErrorFolderName(currentError);
             fileToUse = ConvertCaptureResultPropertyToString(queue, fileToUse, page, false);
             fileToUse = fileToUse + Path.GetExtension(queue.FilePath);
-            string retVal = Path.Combine(queue.ConfigData.ErrorFolderPath, fileToUse);
+            // Only the file name part is used, so a name holding folders or a rooted path stays
+            // inside the error folder.
+            string retVal = Path.Combine(queue.ConfigData.ErrorFolderPath, Path.GetFileName(fileToUse));
 
             // With neither duplicate option set, the existing path is returned and the caller must
             // deal with the collision.
@@ -373,9 +375,10 @@ namespace BarcodeSplitting
             var outputFileName = ConvertCaptureResultPropertyToString(queue, page.BarcodeText, page, separateByPage);
 
             // Names from the capture or the masks can still hold path-invalid characters when
-            // ReplaceInvalidCharacters is off or its list misses one; such a name sends the page
-            // to the error folder as ImageDocumentError instead of throwing in Path.Combine.
-            if (outputFileName.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
+            // ReplaceInvalidCharacters is off or its list misses one; such a name, or one holding a
+            // folder separator, sends the page to the error folder as ImageDocumentError instead of
+            // throwing in Path.Combine or leaving the destination.
+            if (outputFileName.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0 || Path.GetFileName(outputFileName) != outputFileName)
             {
                 page.ErrorReason = ErrorReason.ImageDocumentError;
                 page.IsErrorDocument = true;

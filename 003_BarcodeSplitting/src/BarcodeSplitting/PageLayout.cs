@@ -96,17 +96,17 @@ namespace BarcodeSplitting
              Rectangle barcodeRectangle = GetRectangleFromGenericBarcode(barcode);
 
              // Draws on a copy so the caller's source image is left unchanged.
-             Bitmap bmp = new Bitmap(sourceImage);
-             Graphics g = Graphics.FromImage(bmp);
+             using Bitmap bmp = new Bitmap(sourceImage);
+             using Graphics g = Graphics.FromImage(bmp);
 
              g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.High;
-             Pen blackPen = new Pen(Color.Black);
+             using Pen blackPen = new Pen(Color.Black);
 
 
              // Alpha 50 makes the fills translucent so the page content stays visible beneath
              // them.
-             SolidBrush brush = new SolidBrush(Color.FromArgb(50, Color.Blue));
-             SolidBrush antiDPIBrush = new SolidBrush(Color.FromArgb(50, Color.Red));
+             using SolidBrush brush = new SolidBrush(Color.FromArgb(50, Color.Blue));
+             using SolidBrush antiDPIBrush = new SolidBrush(Color.FromArgb(50, Color.Red));
 
 
              foreach (BarcodeArea info in RectangleAreas)
@@ -221,7 +221,7 @@ namespace BarcodeSplitting
                      {
                          rectangleWidth = (this.Width / 9.0);
                          rectangleHeight = (this.Height / 2.0);
-                         rectangleColumnCount = -1;
+                         rectangleColumnCount = 2;
 
                          break;
                      }                   
@@ -257,7 +257,7 @@ namespace BarcodeSplitting
 
              for (int y = 0; y < rectangleColumnCount; y++)
              {
-                 for (int x = 0; x <= columnsPerRow; x++)
+                 for (int x = 1; x <= columnsPerRow; x++)
                  {
                      // For example x = 2 in row y = 1 with 4 columns per row gives position 6.
                      int positionNumber = x + (y * columnsPerRow);

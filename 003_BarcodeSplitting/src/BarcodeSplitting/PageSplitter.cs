@@ -88,8 +88,7 @@ internal  static  void SplitDocument ( ContractsModels . QueueData  queueData , 
 					var  criticalBarcode = barcodes . FirstOrDefault (  x  =>  x . Page  ==  atPageNumber )  ;
 					var  nextCriticalBarcode = barcodes . FirstOrDefault (  x  =>  x . Page  ==  atNextPageNumber )  ;
 
-					// ClassifyPage calls SingleOrDefault, so two barcodes on the same page throw
-					// InvalidOperationException.
+					// ClassifyPage also takes the first barcode of a page that carries several.
 					int  condition = ClassifyPage ( atPageNumber , barcodes , pageCount ) ;
 					switch ( condition )
 					{
@@ -327,8 +326,8 @@ internal  static  System . Collections . Generic . List <  int >CollectSameBarco
 					// GetAdjacentPages always returns two distinct pages, one of them the input,
 					// so Single finds exactly one other page.
 					var  atPage = additionalPages . Single (  x  =>  x  !=  additionalBarcode . Page )  ;
-					// Throws if the neighbour page has more than one barcode.
-					var  nextBarcode = barcodes . SingleOrDefault (  x  =>  x . Page  ==  atPage )  ;
+					// The first barcode of the neighbour page, in comparer order.
+					var  nextBarcode = barcodes . FirstOrDefault (  x  =>  x . Page  ==  atPage )  ;
 
 
 					// The first neighbour with different text stops the scan. Only the barcode's
@@ -367,8 +366,8 @@ internal  static  System . Collections . Generic . List <  int >CollectSameBarco
 		internal  static  int ClassifyPage ( int  startPage ,  ContractsModels . CustomBarcode [ ]  barcodes ,  int  pageCount )
 		{
 			int  endPage = (  startPage +1  )  ;
-			var  criticalBarcode = barcodes . SingleOrDefault (  x  =>  x . Page  ==  endPage )  ;
-			var  nextCriticalBarcode = barcodes . SingleOrDefault (  x  =>  x . Page  ==  startPage )  ;
+			var  criticalBarcode = barcodes . FirstOrDefault (  x  =>  x . Page  ==  endPage )  ;
+			var  nextCriticalBarcode = barcodes . FirstOrDefault (  x  =>  x . Page  ==  startPage )  ;
 			if  ( pageCount <  endPage )
 			{
 				return  4 ;

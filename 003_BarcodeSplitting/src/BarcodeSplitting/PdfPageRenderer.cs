@@ -15,21 +15,29 @@ internal class PdfPageRenderer
     internal static System.Drawing.Image RenderPdfFilePage(string pdfPath, int pageIndex, out int pageCount, out bool isSquare)
     {
         PdfDocument document = new PdfDocument(pdfPath);
+        System.Drawing.Bitmap bitmap;
+        try
+        {
+            pageCount = document.Pages.Count;
+            PdfPage page = document.Pages[pageIndex];
 
-        pageCount = document.Pages.Count;
-        PdfPage page = document.Pages[pageIndex];
 
-
-        PdfRenderingSettings settings = page.Document.RenderingSettings;
-        Resolution previousResolution = settings.Resolution;
-        // The resolution is set on the document's shared settings and put back after rendering, so
-        // later renders of the same document keep their own resolution.
-        settings.Resolution = new Resolution(150, 150);
-        VintasoftImage rendered = page.Render();
-        settings.Resolution = previousResolution;
-        // The bitmap is taken before the document is disposed.
-        System.Drawing.Bitmap bitmap = rendered.GetAsBitmap();
-        document.Dispose();
+            PdfRenderingSettings settings = page.Document.RenderingSettings;
+            Resolution previousResolution = settings.Resolution;
+            // The resolution is set on the document's shared settings and put back after rendering,
+            // so later renders of the same document keep their own resolution.
+            settings.Resolution = new Resolution(150, 150);
+            VintasoftImage rendered = page.Render();
+            settings.Resolution = previousResolution;
+            // The bitmap is taken before the document is disposed; it is a copy, so the rendered
+            // image is released.
+            bitmap = rendered.GetAsBitmap();
+            rendered.Dispose();
+        }
+        finally
+        {
+            document.Dispose();
+        }
         // The square test uses 2% of width plus height, for example a 1200 by 1240 image has
         // tolerance 48.8 and counts as square.
         double tolerance = (bitmap.Height + bitmap.Width) * 0.02; //Consider the image square if within 2% of being square
@@ -56,7 +64,8 @@ internal class PdfPageRenderer
 
 
 
-        return rendered.GetAsBitmap();
+        using (rendered)
+            return rendered.GetAsBitmap();
     }
     internal static VintasoftImage RenderPage(ref PdfPage page)
     {

@@ -548,11 +548,17 @@ namespace BarcodeSplitting
 				compCommand.DocumentPackFormat = outputDocument.Format;
 				compCommand.DocumentPackOutputFilename = destinationFileName;
 				Logger.Trace("Compress document");
-				compCommand.Execute(outputDocument);
-				Logger.Trace("Dispose document");
-				// The document is disposed only on success. If Execute throws, it stays open until
-				// it is finalised and may keep the source file locked.
-				outputDocument.Dispose();
+				try
+				{
+					compCommand.Execute(outputDocument);
+				}
+				finally
+				{
+					Logger.Trace("Dispose document");
+					// The document is disposed whether or not Execute throws, so the source file
+					// is not kept open.
+					outputDocument.Dispose();
+				}
 				sw.Stop();
 				string origSizeInKb = DocumentFileOperations.FormatFileSize(new FileInfo(sourceFileName).Length);
 				string destSizeInKb = DocumentFileOperations.FormatFileSize(new FileInfo(destinationFileName).Length);
@@ -566,7 +572,8 @@ namespace BarcodeSplitting
 
 		/// <summary>
 		/// Wraps an image file, including multi-page images, as a JPEG-compressed PDF. Bitonal
-		/// scans are also stored as JPEG. Nothing is disposed if SaveSync throws.
+		/// scans are also stored as JPEG. The encoder and the images are disposed even if SaveSync
+		/// throws.
 		/// </summary>
 		internal static void ConvertImageToPdf(string sourceFilename, string destinationFilename)
 		{
@@ -581,10 +588,16 @@ namespace BarcodeSplitting
 			PdfEncoder pdfEncoder = new PdfEncoder(false);
 			pdfEncoder.Settings.Compression = PdfImageCompression.Jpeg;
 			Logger.Trace("About to call pagesCollection.SaveSync( destinationPdfFileName, pdfEncoder )");
-			pagesCollection.SaveSync(destinationFilename, pdfEncoder);
-			Logger.Trace("Dispose this.pdfEncoder");
-			pdfEncoder.Dispose();
-			pagesCollection.Dispose();
+			try
+			{
+				pagesCollection.SaveSync(destinationFilename, pdfEncoder);
+			}
+			finally
+			{
+				Logger.Trace("Dispose this.pdfEncoder");
+				pdfEncoder.Dispose();
+				pagesCollection.Dispose();
+			}
 			sw.Stop();
 			string origSizeInKb = DocumentFileOperations.FormatFileSize(new FileInfo(sourceFilename).Length);
 			string destSizeInKb = DocumentFileOperations.FormatFileSize(new FileInfo(destinationFilename).Length);
@@ -644,8 +657,8 @@ namespace BarcodeSplitting
 
 		/// <summary>
 		/// Signs the first page with an invisible field sized 100 by 12 at (1,1). Errors are logged
-		/// and swallowed, so a failed signing leaves no signed output and throws nothing. The one
-		/// exception is an unknown conformance class, which throws before the try block.
+		/// and thrown on, so the caller learns that no signed output was written. An unknown
+		/// conformance class throws before the try block.
 		/// </summary>
 		public static void SignPdfDocument(string inputFilePath, string signedPdfFilePath, PdfDocumentConformance pdfConformanceClass, QueueData queueData)
 		{
@@ -695,23 +708,28 @@ namespace BarcodeSplitting
 					// do not invalidate the signature.
 					pdfDocument.InteractiveForm.SignatureFlags = PdfDocumentSignatureFlags.SignaturesExist | PdfDocumentSignatureFlags.AppendOnly;
 					pdfDocument.InteractiveForm.NeedAppearances = false;
-					PdfA3bConverter pdfaConverter = new PdfA3bConverter
+					// Only a chosen conformance class converts, with the converter made for it;
+					// the default class signs the document unconverted.
+					if (pdfConserver != null)
 					{
-						OutputFilename = signedPdfFilePath,
-						LzwFixupCompression = PdfCompression.MRCTextOnly
-					};
-					Logger.Trace("Start conversion");
-					ProcessingState processingState = new ProcessingState();
-					// This converts the open document that is signed next. A failed conversion is
-					// only logged and signing continues on the unconverted document.
-					ConversionProfileResult result = pdfaConverter.Convert(pdfDocument, processingState);
-					Logger.Trace("Conversion success = " + result.IsSuccessful.ToString());
-					bool flag4 = !result.IsSuccessful;
-					if (flag4)
-					{
-						foreach (IProcessingCommandInfo key in result.ActivatedTriggers.Keys)
+						pdfConserver.OutputFilename = signedPdfFilePath;
+						pdfConserver.LzwFixupCompression = PdfCompression.MRCTextOnly;
+						Logger.Trace("Start conversion");
+						using (ProcessingState processingState = new ProcessingState())
 						{
-							Logger.Trace("    TriggerError: " + string.Format("{0} {1}", key, result.ActivatedTriggers[key].Count));
+							// This converts the open document that is signed next. A failed
+							// conversion is only logged and signing continues on the unconverted
+							// document.
+							ConversionProfileResult result = pdfConserver.Convert(pdfDocument, processingState);
+							Logger.Trace("Conversion success = " + result.IsSuccessful.ToString());
+							bool flag4 = !result.IsSuccessful;
+							if (flag4)
+							{
+								foreach (IProcessingCommandInfo key in result.ActivatedTriggers.Keys)
+								{
+									Logger.Trace("    TriggerError: " + string.Format("{0} {1}", key, result.ActivatedTriggers[key].Count));
+								}
+							}
 						}
 					}
 					// Pages[0] assumes at least one page; an empty document fails here and is
@@ -897,11 +915,13 @@ namespace BarcodeSplitting
 			catch (CryptographicException ex)
 			{
 				Logger.Error("Cryptographic error: " + ex.Message);
+				throw;
 			}
 			catch (Exception ex2)
 			{
 				Logger.Error("Error signing with this certificate: " + ex2.Message);
 				Logger.Debug("Error signing with this certificate: " + ex2);
+				throw;
 			}
 		}
 
@@ -979,7 +999,7 @@ namespace BarcodeSplitting
 
 		/// <summary>
 		/// Copies and then deletes rather than moving, so a failed delete leaves the file in both
-		/// places. Both the success and exception paths return true.
+		/// places. Returns false when the copy or the delete throws.
 		/// </summary>
 		internal static bool MoveToErrorFolder(QueueData qd, ErrorReason errorReason)
 		{
@@ -995,7 +1015,7 @@ namespace BarcodeSplitting
 			catch (Exception ex)
 			{
 				Logger2.Trace("ProcessPdfFile...Exception:" + ex.ToString());
-				result2 = true;
+				result2 = false;
 			}
 			return result2;
 		}
@@ -1042,9 +1062,9 @@ namespace BarcodeSplitting
 				{
 					Logger2.Trace("About to set SaveWithPassword PDF and encrypt");
 					UserAccessPermissions protectDocumentPermissions = UserAccessPermissions.All;
-					// The EncryptionSystem object is created but not assigned to the document, so
-					// SaveChanges writes the document without this encryption.
-					new EncryptionSystem(EncryptionAlgorithm.Aes, 2, userPassword, ownerPassword, protectDocumentPermissions);
+					// The EncryptionSystem is assigned to the document, so SaveChanges writes it
+					// encrypted.
+					outputDocument.EncryptionSystem = new EncryptionSystem(EncryptionAlgorithm.Aes, 2, userPassword, ownerPassword, protectDocumentPermissions);
 					outputDocument.SaveChanges();
 					outputDocument.Dispose();
 				}
@@ -1133,8 +1153,7 @@ namespace BarcodeSplitting
 
 		/// <summary>
 		/// Per-page OCR body for a parallel loop. Pages that already have text are skipped. Shared
-		/// state (RecognizedTextOnPages, RecognizedPageCount, Builder) is changed from several
-		/// threads without locking.
+		/// state (RecognizedTextOnPages, RecognizedPageCount, Builder) is changed under one lock.
 		/// </summary>
 		private sealed class PageOcrWorker
 		{
@@ -1153,16 +1172,19 @@ namespace BarcodeSplitting
 						bool flag2 = ocrPage != null && !string.IsNullOrEmpty(ocrPage.GetText());
 						if (flag2)
 						{
-							PdfProcessor.Logger.Trace(string.Format("  page {0} has text", pageIndex + 1));
-							// The key is the 1-based page number. Add throws if that page is
-							// already present, for example when pages are processed a second time.
-							DocumentContext.Queue.QueueItem.RecognizedTextOnPages.Add(pageIndex + 1, ocrPage.GetText());
-							PdfProcessor.Logger.Trace(string.Format("MarkAsContentPages 5,   {0} < {1}", PdfProcessor.RecognizedPageCount, DocumentContext.Document.Pages.Count));
-							UiProgressReporter.Report(Path.GetFileName(DocumentContext.Queue.QueueItem.FilePath), 4, 1, string.Concat(PdfProcessor.RecognizedPageCount, " < ", DocumentContext.Document.Pages.Count));
-							// The static counter is shared by every document and is not reset
-							// here, so its value carries over between files.
-							PdfProcessor.RecognizedPageCount++;
-							Builder.SetAsBackground(pageIndex, ocrPage);
+							lock (SharedStateLock)
+							{
+								PdfProcessor.Logger.Trace(string.Format("  page {0} has text", pageIndex + 1));
+								// The key is the 1-based page number. Add throws if that page is
+								// already present, for example when pages are processed a second time.
+								DocumentContext.Queue.QueueItem.RecognizedTextOnPages.Add(pageIndex + 1, ocrPage.GetText());
+								PdfProcessor.Logger.Trace(string.Format("MarkAsContentPages 5,   {0} < {1}", PdfProcessor.RecognizedPageCount, DocumentContext.Document.Pages.Count));
+								UiProgressReporter.Report(Path.GetFileName(DocumentContext.Queue.QueueItem.FilePath), 4, 1, string.Concat(PdfProcessor.RecognizedPageCount, " < ", DocumentContext.Document.Pages.Count));
+								// The static counter is shared by every document and is not reset
+								// here, so its value carries over between files.
+								PdfProcessor.RecognizedPageCount++;
+								Builder.SetAsBackground(pageIndex, ocrPage);
+							}
 						}
 					}
 				}
@@ -1171,6 +1193,8 @@ namespace BarcodeSplitting
 					PdfProcessor.Logger.Trace(string.Format("  OCR for page {0} skipped as has text...", pageIndex));
 				}
 			}
+
+			private static readonly object SharedStateLock = new object();
 
 			public PdfRenderingSettings RenderingSettings;
 

@@ -56,8 +56,16 @@ namespace BarcodeSplitting
 				command.Parameters.Add(parameter);
 				pipeline.Commands.Add(command);
 				Logger2.Write(StringTable.ReadString(55486));
-				System.Collections.ObjectModel.Collection<PSObject> collection = pipeline.Invoke();
-				runspace.Close();
+				System.Collections.ObjectModel.Collection<PSObject> collection;
+				try
+				{
+					collection = pipeline.Invoke();
+				}
+				finally
+				{
+					// The runspace is closed whether or not the script throws.
+					runspace.Close();
+				}
 				var subFolder = "";
 				var fileName = "";
 				foreach (var result in collection)
@@ -128,8 +136,14 @@ namespace BarcodeSplitting
 				command.Parameters.Add(parameter);
 				pipeline.Commands.Add(command);
 				Logger2.Write(StringTable.ReadString(55486));
-				pipeline.Invoke();
-				runspace.Close();
+				try
+				{
+					pipeline.Invoke();
+				}
+				finally
+				{
+					runspace.Close();
+				}
 				ProcessLog.WriteInfo(queueData.ConfigData, StringTable.ReadString(56681));
 			}
 			catch (Exception ex)

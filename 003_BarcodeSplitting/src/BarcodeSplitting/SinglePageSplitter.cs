@@ -116,8 +116,11 @@ namespace BarcodeSplitting
                 // exception.
                 Logger2.DeleteFileIfOverLifeSpan(queueData);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // The failure is logged and reported in the process log.
+                Logger2.Error("Splitting into single pages failed for " + queueData.FilePath, ex);
+                ProcessLog.ErrorNotification(queueData.ConfigData, queueData.FilePath, ex.Message);
             }
         }
     }

@@ -31,6 +31,7 @@ namespace BarcodeOCR.Core
         }
 
         private System.Timers.Timer _splitDocumentsTimer;
+        private readonly List<WatcherFolder> _watchers = new List<WatcherFolder>();
         private HangTimer _isServiceHangedTimer;
         private DateTime _lastCheckForAvailableNetworkFolders;
 
@@ -38,6 +39,15 @@ namespace BarcodeOCR.Core
 
         public void InitSplitDirectoriesFsw()
         {
+            // A reinitialisation replaces the timers and watchers of the one before, so they are
+            // stopped first.
+            _splitDocumentsTimer?.Dispose();
+            sendQueueLengthToUiTimer?.Dispose();
+            lock (_watchers)
+            {
+                _watchers.ForEach(watcher => watcher.Dispose());
+                _watchers.Clear();
+            }
             _splitDocumentsQueue = new PriorityQueue<QueueData>();
             DocumentFileOperations.BarCodeReaderStatus = new List<string>();
             Logger.Debug("Reading Global Settings ...");
@@ -83,19 +93,19 @@ namespace BarcodeOCR.Core
                 if (!DocumentFileOperations.HasWriteAccesToFolder(config.ErrorFolderPath))
                 {
                     Logger.Error("Service has no write rights on error folder: " + config.ErrorFolderPath);
-                    return;
+                    continue;
                 }
                 if (!DocumentFileOperations.HasWriteAccesToFolder(config.DestinationFolderPath))
                 {
                     Logger.Error("Service has no write rights on destination folder: " + config.DestinationFolderPath);
-                    return;
+                    continue;
                 }
                 for (int wfCounter = 0; wfCounter <= (config.WatcherFolderPath.Count - 1); wfCounter++)
                 {
                     if (!DocumentFileOperations.HasWriteAccesToFolder(config.WatcherFolderPath[wfCounter]))
                     {
                         Logger.Error("Service has no write rights on watcher folder: " + config.WatcherFolderPath[wfCounter]);
-                        return;
+                        continue;
                     }
                     sourceFSW[wfCounter] = new WatcherFolder()
                     {
@@ -112,6 +122,8 @@ namespace BarcodeOCR.Core
 
                     sourceFSW[wfCounter].InternalBufferSize = 32768;
                     sourceFSW[wfCounter].EnableRaisingEvents = true;
+                    lock (_watchers)
+                        _watchers.Add(sourceFSW[wfCounter]);
 
                     DocumentFileOperations fileOperations = new DocumentFileOperations();
 
@@ -199,8 +211,7 @@ namespace BarcodeOCR.Core
                     {
                         Logger.Warn("Network Connection Check NOT successfully, reinitialize Folders...");
                         // A failed check rebuilds everything: new queue, new watchers, a rescan of
-                        // the watcher folders and a second 2-second timer. The timer and watchers
-                        // from before are not stopped here.
+                        // the watcher folders and a new 2-second timer in place of the old one.
                         this.InitSplitDirectoriesFsw();
                     }
                     else
@@ -258,7 +269,7 @@ namespace BarcodeOCR.Core
                     return;
                 }
 
-                if ((documentPath.StartsWith("~~$")) && (documentPath.Contains("tmp")) && (documentPath.Contains("temp_scan_data")))
+                if ((Path.GetFileName(documentPath).StartsWith("~~$")) && (documentPath.Contains("tmp")) && (documentPath.Contains("temp_scan_data")))
                 {
                     Logger2.Trace("splitDocumentsTimer_Elapsed: File seems to be a temp scanner file, ignore file: " + documentPath);
                     _isProcessing = false;
@@ -699,24 +710,25 @@ namespace BarcodeOCR.Core
 
                 ProcessLog.ErrorNotification(timerSender.ConfigData, timerSender.OcrDocument, "The file " + Path.GetFileName(timerSender.OcrDocument) + " was processed longer than the current time limit per file. Moving the file to error folder and restart service.");
 
-                // Timed-out files always get a .pdf name, whatever their real type. The first is
-                // File_Timeout.pdf and later ones take the lowest free number: File_Timeout_0.pdf,
+                // Timed-out files keep their own extension. The first is File_Timeout.pdf (for a
+                // PDF) and later ones take the lowest free number: File_Timeout_0.pdf,
                 // File_Timeout_1.pdf and so on.
-                if (File.Exists(timerSender.ConfigData.ErrorFolderPath + "\\File_Timeout.pdf"))
+                string extension = Path.GetExtension(timerSender.OcrDocument);
+                if (File.Exists(timerSender.ConfigData.ErrorFolderPath + "\\File_Timeout" + extension))
                 {
                     int counter = 0;
                     bool searchFreeNumber = false;
                     while (!searchFreeNumber)
                     {
-                        if (File.Exists(timerSender.ConfigData.ErrorFolderPath + "\\File_Timeout_" + counter + ".pdf"))
+                        if (File.Exists(timerSender.ConfigData.ErrorFolderPath + "\\File_Timeout_" + counter + extension))
                             counter++;
                         else
                             searchFreeNumber = true;
                     }
-                    File.Copy(timerSender.OcrDocument, timerSender.ConfigData.ErrorFolderPath + "\\File_Timeout_" + counter + ".pdf");
+                    File.Copy(timerSender.OcrDocument, timerSender.ConfigData.ErrorFolderPath + "\\File_Timeout_" + counter + extension);
                 }
                 else
-                    File.Copy(timerSender.OcrDocument, timerSender.ConfigData.ErrorFolderPath + "\\File_Timeout.pdf");
+                    File.Copy(timerSender.OcrDocument, timerSender.ConfigData.ErrorFolderPath + "\\File_Timeout" + extension);
 
                 Logger2.Trace("_isServiceHangedTimer_Elapsed: Scanner hangs on file: " + timerSender.OcrDocument + ", try to delete source file AFTER it has been copied to error folder");
                 // The source is deleted only after the copy succeeds; if the copy throws, the
@@ -803,6 +815,8 @@ namespace BarcodeOCR.Core
 
                         source.EnableRaisingEvents = true;
                         ((System.ComponentModel.ISupportInitialize)(source)).EndInit();
+                        lock (_watchers)
+                            _watchers.Add(source);
 
                         Logger.Debug("Reinitialized Folder Watcher at " + DateTime.Now.ToString("HH:mm:ss"));
                     }
@@ -828,8 +842,9 @@ namespace BarcodeOCR.Core
                     return;
                 this.ProcessFile(sender as WatcherFolder, e.FullPath);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Logger.Warn("Renamed file '" + e.FullPath + "' could not be queued: " + ex.Message);
             }
         }
 
@@ -873,8 +888,9 @@ namespace BarcodeOCR.Core
                     InitSplitDirectoriesFsw();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Logger.Warn("New file '" + e.FullPath + "' could not be queued: " + ex.Message);
             }
         }
 

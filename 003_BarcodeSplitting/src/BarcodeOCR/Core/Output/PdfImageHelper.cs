@@ -35,13 +35,17 @@ namespace BarcodeOCR.Core.Output
         {
             SetAsposeLicense();
 
-            var pdfDocument = new Aspose.Pdf.Document(path);
-            pageCount = pdfDocument.Pages.Count;
+            using (var pdfDocument = new Aspose.Pdf.Document(path))
             using (var stream = new MemoryStream())
             {
+                pageCount = pdfDocument.Pages.Count;
                 Aspose.Pdf.Devices.Resolution resolution = new Aspose.Pdf.Devices.Resolution(300); //300 DPI
                 new Aspose.Pdf.Devices.PngDevice(resolution).Process(pdfDocument.Pages[page], stream);
-                Image img = Image.FromStream(stream);
+                // The image is copied from the stream, so it stays usable once the stream is closed.
+                stream.Position = 0;
+                Image img;
+                using (Image decoded = Image.FromStream(stream))
+                    img = new Bitmap(decoded);
                 stream.Close();
 
                 double isSquareTolerance = (img.Height + img.Width) * StringConstants.PX_TOLERANCE;
@@ -65,7 +69,11 @@ namespace BarcodeOCR.Core.Output
             {
                 Aspose.Pdf.Devices.Resolution resolution = new Aspose.Pdf.Devices.Resolution(300); //300 DPI
                 new Aspose.Pdf.Devices.PngDevice(resolution).Process(document.Pages[number], stream);
-                Image img = Image.FromStream(stream);
+                // The image is copied from the stream, so it stays usable once the stream is closed.
+                stream.Position = 0;
+                Image img;
+                using (Image decoded = Image.FromStream(stream))
+                    img = new Bitmap(decoded);
                 stream.Close();
 
                 watch.Stop();

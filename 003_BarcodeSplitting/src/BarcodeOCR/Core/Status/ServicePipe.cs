@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
@@ -12,8 +13,8 @@ namespace BarcodeOCR.Core.Status
     public partial class ServicePipe : ICommunication
     {
         /// <summary>
-        /// One shared list for every client, since the service runs as a single instance. Entries
-        /// are only ever added, so a client that disconnects stays in the list.
+        /// One shared list for every client, since the service runs as a single instance. It is
+        /// locked while it is read or changed; a client that can no longer be reached is removed.
         /// </summary>
         private readonly IList<ICommunicationCallback> callbackChannels;
         private readonly IHostApplication _hostApplication;
@@ -37,12 +38,25 @@ namespace BarcodeOCR.Core.Status
         private void HostApplicationQueueChanged(object sender, EventArgs<Queue<QueueData>> e)
         {
             // Every registered client gets the full queue each time it changes, in registration
-            // order.
-            foreach (ICommunicationCallback callbackChannel in callbackChannels)
+            // order. The clients are copied first, so a registration meanwhile changes no list
+            // being read.
+            ICommunicationCallback[] clients;
+            lock (callbackChannels)
+                clients = callbackChannels.ToArray();
+            foreach (ICommunicationCallback callbackChannel in clients)
             {
-                // The queue is copied into a list because the callback contract takes a list, and
-                // each client receives its own copy.
-                callbackChannel.QueueChanged(e.Data.ToList());
+                try
+                {
+                    // The queue is copied into a list because the callback contract takes a list,
+                    // and each client receives its own copy.
+                    callbackChannel.QueueChanged(e.Data.ToList());
+                }
+                catch (Exception)
+                {
+                    // A client that has gone away is dropped; the others still get the queue.
+                    lock (callbackChannels)
+                        callbackChannels.Remove(callbackChannel);
+                }
             }
         }
 
@@ -56,7 +70,8 @@ namespace BarcodeOCR.Core.Status
             ICommunicationCallback callbackChannel = OperationContext.Current.GetCallbackChannel<ICommunicationCallback>();
             if (callbackChannel != null)
             {
-                callbackChannels.Add(callbackChannel);
+                lock (callbackChannels)
+                    callbackChannels.Add(callbackChannel);
             }
         }
     }
