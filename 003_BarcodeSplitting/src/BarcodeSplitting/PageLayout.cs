@@ -57,7 +57,9 @@ namespace BarcodeSplitting
              pdfRenderingSettings.Resolution = new Vintasoft.Imaging.Resolution(62, 62);
              Vintasoft.Imaging.VintasoftImage bitmap = pdfPage.Render();
              pdfRenderingSettings.Resolution = temporaryResolution;
-             return bitmap.GetAsBitmap();
+             // The bitmap is a copy, so the rendered image is released.
+             using (bitmap)
+                 return bitmap.GetAsBitmap();
          }
 
         public static System.Drawing.Image RenderPdfPageFromFile(string filepath, int pageNumber)
@@ -74,7 +76,8 @@ namespace BarcodeSplitting
                  pdfRenderingSettings.Resolution = new Vintasoft.Imaging.Resolution(62, 62);
                  Vintasoft.Imaging.VintasoftImage bitmap = pdfPage.Render();
                  pdfRenderingSettings.Resolution = temporaryResolution;
-                 return bitmap.GetAsBitmap();
+                 using (bitmap)
+                     return bitmap.GetAsBitmap();
              }
          }
         private static Rectangle GetRectangleFromGenericBarcode(BarcodeOCR.Contracts.Models.GenericBarcode barcode)
