@@ -4,7 +4,7 @@ using System.Windows.Forms;
 namespace BarCodeRecognition
 {
     /// <summary>
-    /// The texts, values and step actions that the pipe messages of Main.2.cs use.
+    /// The texts, values and step actions that the pipe messages of Main.PipeServer.cs use.
     /// </summary>
     public partial class Main : Form
     {
