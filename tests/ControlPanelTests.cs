@@ -31,7 +31,7 @@ namespace BarcodeOCR.Tests
         }
     }
 
-    /// <summary>U1 to U3: the control panel's licence check, licence panel and pipe messages.</summary>
+    /// <summary>The control panel's licence check, licence panel and pipe messages.</summary>
     public class ControlPanelTests : IClassFixture<ControlPanelFixture>
     {
         private readonly ControlPanelFixture fixture;
@@ -79,7 +79,7 @@ namespace BarcodeOCR.Tests
         }
 
         [Fact]
-        public void U1_LicenceCheckRefuses()
+        public void LicenceCheckRefuses()
         {
             DoWorkEventArgs args = new DoWorkEventArgs(null);
             Call(fixture.Form, "LicenceCheck_DoWork", null, args);
@@ -87,7 +87,7 @@ namespace BarcodeOCR.Tests
         }
 
         [Fact]
-        public void U2_LicencePanelShowsNoLicenceAndNoMaintenanceWarning()
+        public void LicencePanelShowsNoLicenceAndNoMaintenanceWarning()
         {
             fixture.Form.UpdateUi();
             Call(fixture.Form, "UpdateMaintenanceWarning");
@@ -99,7 +99,7 @@ namespace BarcodeOCR.Tests
         }
 
         [Fact]
-        public void U3_PipeMessageUpdatesLabelsAndSteps()
+        public void PipeMessageUpdatesLabelsAndSteps()
         {
             Call(fixture.Form, "ResetSteps");
             Send("ABCDEFGHIJKLMNOPQRSTUVWXYZ#read#App#5");

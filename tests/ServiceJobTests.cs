@@ -34,11 +34,11 @@ namespace BarcodeOCR.Tests
         protected CustomBarcode[] Process(ConfigurationData config, string file) => new SplitDocuments().ProcessFile(Queued(config, file), file);
     }
 
-    /// <summary>S1 to S14: one test per service job, from behind the licence check where the job sits behind it.</summary>
+    /// <summary>One test per service job, from behind the licence check where the job sits behind it.</summary>
     public class ServiceJobTests : ServiceTest
     {
         [Fact]
-        public void S1_Start_LogsLicenceRefusalAndWatchesNothing()
+        public void Start_LogsLicenceRefusalAndWatchesNothing()
         {
             AppConfig.ConfigDataList = null;
             long before = File.Exists(ProcessLog.LogFilePath) ? new FileInfo(ProcessLog.LogFilePath).Length : 0;
@@ -57,7 +57,7 @@ namespace BarcodeOCR.Tests
         }
 
         [Fact]
-        public void S3_Queue_ExistingAndNewFilesQueuedOnceAndTakenOneAtATime()
+        public void Queue_ExistingAndNewFilesQueuedOnceAndTakenOneAtATime()
         {
             PdfIn("old.pdf", new[] { "OLD-1" });
             SplitDocuments service = Watch(Config(Root));
@@ -77,7 +77,7 @@ namespace BarcodeOCR.Tests
         }
 
         [Fact]
-        public void S4_Pdf_CopiedOncePerBarcodeAndSourceRemoved()
+        public void Pdf_CopiedOncePerBarcodeAndSourceRemoved()
         {
             string file = PdfIn("scan.pdf", new[] { "INV-1" }, new[] { "INV-2" });
             Process(Config(Root), file);
@@ -87,7 +87,7 @@ namespace BarcodeOCR.Tests
         }
 
         [Fact]
-        public void S5_EncryptedPdf_MovedToErrorFolder()
+        public void EncryptedPdf_MovedToErrorFolder()
         {
             string file = Pdf(Path.Combine(In, "locked.pdf"), new[] { new[] { "INV-1" } }, encrypt: true);
             Process(Config(Root), file);
@@ -96,7 +96,7 @@ namespace BarcodeOCR.Tests
         }
 
         [Fact]
-        public void S6_Zugferd_DetectedAndMovedToZugferdFolder()
+        public void Zugferd_DetectedAndMovedToZugferdFolder()
         {
             string invoice = Pdf(Path.Combine(In, "invoice.pdf"), new[] { new string[0] }, embeddedFile: "factur-x.xml");
             string plain = PdfIn("plain.pdf", new string[0]);
@@ -108,7 +108,7 @@ namespace BarcodeOCR.Tests
         }
 
         [Fact]
-        public void S7_Aztec_ItsBarcodesComeFirst()
+        public void Aztec_ItsBarcodesComeFirst()
         {
             // The Aztec search reads page 1 of a PDF when splitting is on; the general reader reads every page.
             string file = PdfIn("aztec.pdf", new[] { "AZTEC:AZ-1" }, new[] { "CODE-2" });
@@ -122,7 +122,7 @@ namespace BarcodeOCR.Tests
             Assert.Contains(frames, b => b.BarcodeString == "CODE-3" && b.Page == 1);
         }
 
-        /// <summary>S8: an image file split by each mode, from behind the monthly page limit: the barcodes read as ProcessFile reads them, then the mode's splitter.</summary>
+        /// <summary>An image file split by each mode, from behind the monthly page limit: the barcodes read as ProcessFile reads them, then the mode's splitter.</summary>
         [Theory]
         [InlineData("duplex", new[] { "A.pdf:1,2", "B.pdf:3,4" })]
         [InlineData("stacks", new[] { "A.pdf:1,2", "B.pdf:3,4" })]
@@ -132,7 +132,7 @@ namespace BarcodeOCR.Tests
         [InlineData("missing", new[] { "A.pdf:1", "B.pdf:3", "Error/Undefined-1.pdf:4", "Error/Undefined.pdf:2" })]
         [InlineData("grouped", new[] { "A.pdf:1,2", "B.pdf:3,4" })]
         [InlineData("sequence", new[] { "A.pdf:1,2", "B.pdf:3,4" })]
-        public void S8_Image_SplitByEachMode(string mode, string[] expected)
+        public void Image_SplitByEachMode(string mode, string[] expected)
         {
             Assert.Equal(expected, SplitImage(mode, new[] { "A" }, new string[0], new[] { "B" }, new string[0]));
         }
@@ -172,7 +172,7 @@ namespace BarcodeOCR.Tests
         }
 
         [Fact]
-        public void S9_OutputNames_MasksReplacementsAndInvalidCharacters()
+        public void OutputNames_MasksReplacementsAndInvalidCharacters()
         {
             ConfigurationData config = Config(Root, c =>
             {
@@ -188,7 +188,7 @@ namespace BarcodeOCR.Tests
         }
 
         [Fact]
-        public void S10_SubfolderScript_GivesSubfolderAndFileName()
+        public void SubfolderScript_GivesSubfolderAndFileName()
         {
             string script = Path.Combine(Root, "subfolder.ps1");
             File.WriteAllText(script, "param($str55461)\n@{ str55651 = 'By' + $str55461.UsedBarcode; str55680 = 'Named' }\n");
@@ -199,7 +199,7 @@ namespace BarcodeOCR.Tests
         }
 
         [Fact]
-        public void S11_PlugIn_ChangesSplitTable()
+        public void PlugIn_ChangesSplitTable()
         {
             string plugIns = Logger2.CONTAINERDIRECTORY + Consts.PREPROCESSDIRECTORY;
             Directory.CreateDirectory(plugIns);
@@ -219,7 +219,7 @@ namespace BarcodeOCR.Tests
         }
 
         [Fact]
-        public void S12_NetworkCheck_ReinitialisesWatchersAndRequeues()
+        public void NetworkCheck_ReinitialisesWatchersAndRequeues()
         {
             ConfigurationData config = Config(Root);
             SplitDocuments service = Watch(config);
@@ -239,7 +239,7 @@ namespace BarcodeOCR.Tests
         }
 
         [Fact]
-        public void S12_WatcherError_RebuildsWatcherWhenFolderIsBack()
+        public void WatcherError_RebuildsWatcherWhenFolderIsBack()
         {
             // The service watches another folder; only the rebuilt watcher can queue files of this one.
             string other = NewRoot();
@@ -255,7 +255,7 @@ namespace BarcodeOCR.Tests
         [Theory]
         [InlineData(false, 60000)]
         [InlineData(true, 90000)]
-        public void S13_TimeLimit_IntervalInSeconds(bool longFileProcessing, double milliseconds)
+        public void TimeLimit_IntervalInSeconds(bool longFileProcessing, double milliseconds)
         {
             SplitDocuments service = Watch(Config(Root, c => c.LongFileProcessing = longFileProcessing));
             PdfIn("scan.pdf", new[] { "INV-1" });
@@ -266,7 +266,7 @@ namespace BarcodeOCR.Tests
         }
     }
 
-    /// <summary>The plug-in of S11: this test assembly, copied into the plug-in folder, exports it; it acts only while S11 runs.</summary>
+    /// <summary>The plug-in of the plug-in test: this test assembly, copied into the plug-in folder, exports it; it acts only while that test runs.</summary>
     [System.ComponentModel.Composition.Export(typeof(IPostSplitTable))]
     public class RenamingPlugIn : IPostSplitTable
     {
@@ -335,7 +335,7 @@ namespace BarcodeOCR.Tests
         }
 
         [Fact]
-        public void S2_Configurations_ReadFromFileAndEnabledOnesWatched()
+        public void Configurations_ReadFromFileAndEnabledOnesWatched()
         {
             Assert.Equal(2, AppConfig.ConfigDataList.Count);
             Pdf(Path.Combine(service.Enabled, "In", "cfg.pdf"), new[] { new[] { "CFG-1" } });
@@ -346,7 +346,7 @@ namespace BarcodeOCR.Tests
         }
 
         [Fact]
-        public void S14_StatusEndpoint_SendsQueueOnEachChangeAndOneFilesEntries()
+        public void StatusEndpoint_SendsQueueOnEachChangeAndOneFilesEntries()
         {
             QueueListener listener = new QueueListener();
             Func<QueueListener, System.ServiceModel.DuplexChannelFactory<BarcodeOCR.Core.Status.ICommunication>> connect = client => new System.ServiceModel.DuplexChannelFactory<BarcodeOCR.Core.Status.ICommunication>(new System.ServiceModel.InstanceContext(client),

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace BarcodeSplitting
 {
     /// <summary>
-    /// Numbers the code's logic needs, by id; the values follow PLAN.md section 6. An id that is
+    /// Numbers the code's logic needs, by id; each value follows from its call site. An id that is
     /// not listed throws KeyNotFoundException.
     /// </summary>
     internal static class NumericConstants

@@ -1,8 +1,8 @@
 namespace BarcodeSplitting
 {
     /// <summary>
-    /// The program's hidden strings. Each id stands for its tag "str" + id and nothing else
-    /// (PLAN.md section 6); where such a string is a name, the tag is that name.
+    /// The program's hidden strings. Each id stands for its tag "str" + id and nothing else;
+    /// where such a string is a name, the tag is that name.
     /// </summary>
     internal static class StringTable
     {
