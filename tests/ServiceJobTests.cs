@@ -161,8 +161,8 @@ namespace BarcodeOCR.Tests
             switch (mode)
             {
                 case "duplex": PageSplitter.SplitDocument(qd, barcodes, pageCount); break;
-                case "stacks": BarcodeSplitter2.SplitDocument(qd, barcodes, pageCount); break;
-                case "rename": BarcodeSplitter3.SplitFile(qd, barcodes, pageCount); break;
+                case "stacks": StackSplitter.SplitDocument(qd, barcodes, pageCount); break;
+                case "rename": StackRenamer.SplitFile(qd, barcodes, pageCount); break;
                 case "single": SinglePageSplitter.SplitDocumentsIntoPages(qd, barcodes, pageCount); break;
                 case "gaps": new BarcodeSplitter().SplitByPageGaps(qd, barcodes, pageCount); break;
                 case "missing": new BarcodeSplitter().SplitByMissingPages(qd, barcodes, pageCount); break;

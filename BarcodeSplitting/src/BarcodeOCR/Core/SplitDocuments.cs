@@ -173,8 +173,8 @@ namespace BarcodeOCR.Core
                 // it again, so a single tick never leaves it set.
                 _isProcessing = true;
 
-                DocumentFileOperations qm = new DocumentFileOperations();
-                qd = qm.GetNextQueuedFile(ref _splitDocumentsQueue);
+                DocumentFileOperations fileOperations = new DocumentFileOperations();
+                qd = fileOperations.GetNextQueuedFile(ref _splitDocumentsQueue);
 
                 if ((qd == null) || string.IsNullOrEmpty(qd.FilePath))
                 {
@@ -227,7 +227,7 @@ namespace BarcodeOCR.Core
                 int sepSeconds = qd.ConfigData.FileProcessStartTime;
                 Logger.Trace(string.Format("Enqueuing Job with '{0}' seconds delay", sepSeconds));
                 // Check if the queue item has be en active in the environment for the given time
-                if (qd.FileProcessStartTime.AddSeconds(sepSeconds * 1) > DateTime.Now)
+                if (qd.FileProcessStartTime.AddSeconds(sepSeconds) > DateTime.Now)
                 {
                     try
                     {
@@ -438,17 +438,17 @@ namespace BarcodeOCR.Core
 
             if (!qd.ConfigData.DoNotSearchForBarcodes)
             {
-                BarcodeReaderService br = new BarcodeReaderService();
+                BarcodeReaderService barcodeReader = new BarcodeReaderService();
                 bool stopBarcodeReading = true;
 
                 UiProgressReporter.SendCurrentFilename(Path.GetFileName(sourceFilePath), 10, 200, pagesPerImage.ToString());
-                barCodes = br.RecognizeBarcodes(qd, true, _splitDocumentsQueue, ref stopBarcodeReading, pagesPerImage);
+                barCodes = barcodeReader.RecognizeBarcodes(qd, true, _splitDocumentsQueue, ref stopBarcodeReading, pagesPerImage);
 
                 if (qd.ConfigData.BarCodeType.Contains("Aztec"))
                 {
                     Logger2.Trace("ProcessFile: Search for Aztec Barcodes...");
-                    AztecBarcodeSearcher brThread = new AztecBarcodeSearcher();
-                    List<CustomBarcode> aztecBarcodes = brThread.ReadBarcodes(qd, true, _splitDocumentsQueue);
+                    AztecBarcodeSearcher aztecSearcher = new AztecBarcodeSearcher();
+                    List<CustomBarcode> aztecBarcodes = aztecSearcher.ReadBarcodes(qd, true, _splitDocumentsQueue);
                     // Aztec results come first in the merged array, ahead of the barcodes from the
                     // general reader.
                     if (aztecBarcodes.Count > 0)
@@ -512,13 +512,13 @@ namespace BarcodeOCR.Core
                 else if (qd.ConfigData.SplitIntoNStacks)
                 {
                     Logger2.Trace("ProcessFile: SplitIntoNStacks");
-                    BarcodeSplitter2.SplitDocument(qd, barCodes, pagesPerImage);
+                    StackSplitter.SplitDocument(qd, barCodes, pagesPerImage);
                     return barCodes;
                 }
                 else if (!qd.ConfigData.SplitSinglePages && !qd.ConfigData.AdvancedSplit)
                 {
                     Logger2.Trace("ProcessFile: RenameStackWithoutSplit");
-                    BarcodeSplitter3.SplitFile(qd, barCodes, pagesPerImage);
+                    StackRenamer.SplitFile(qd, barCodes, pagesPerImage);
                     return barCodes;
                 }
                 else if (qd.ConfigData.SplitSinglePages && !qd.ConfigData.AdvancedSplit)
@@ -802,7 +802,7 @@ namespace BarcodeOCR.Core
                         {
                             InternalBufferSize = 32768
                         };
-                        ((System.ComponentModel.ISupportInitialize)(source)).BeginInit();
+                        source.BeginInit();
                         source.Path = path;
                         source.ConfigData = configData;
                         source.IncludeSubdirectories = false;
@@ -814,7 +814,7 @@ namespace BarcodeOCR.Core
                         source.Error += new ErrorEventHandler(SplitDocuments_Error);
 
                         source.EnableRaisingEvents = true;
-                        ((System.ComponentModel.ISupportInitialize)(source)).EndInit();
+                        source.EndInit();
                         lock (_watchers)
                             _watchers.Add(source);
 

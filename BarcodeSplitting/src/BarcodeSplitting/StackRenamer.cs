@@ -9,7 +9,7 @@ using BarcodeOCR.Core.Models;
 
 namespace BarcodeSplitting
 {
-    internal static class BarcodeSplitter3
+    internal static class StackRenamer
     {
         internal static void SplitFile(QueueData queueData, CustomBarcode[] barcodes, int pageCount)
         {
@@ -17,7 +17,7 @@ namespace BarcodeSplitting
             // Every page of the file goes into one output; the start index comes from a constant,
             // so the list holds pageCount numbers from that start, and is empty when pageCount is
             // zero.
-            List<int> pageNumbers = Enumerable.ToList<int>(Enumerable.Range(NumericConstants.GetValue(3164), pageCount));
+            List<int> pageNumbers = Enumerable.Range(NumericConstants.GetValue(3164), pageCount).ToList();
             // With no barcode read, the file is filed under an empty barcode string, placed by
             // AssignOutputPath beside the most recent file, as the progress message says.
             if (barcodes == null || barcodes.Length == 0)
@@ -40,8 +40,8 @@ namespace BarcodeSplitting
                     // SaveImageWithPdfFirst must accept it.
                     OutputDispatcher.SaveImageWithPdfFirst(queueData, splitCommandTableModel, barcodes);
                 }
-                List<EATuple> list = new List<EATuple>();
-                list.Add(new EATuple
+                List<EATuple> noBarcodeResults = new List<EATuple>();
+                noBarcodeResults.Add(new EATuple
                 {
                     Barcode = "",
                     FilePath = splitCommandTableModel.FullOutputPath,
@@ -49,7 +49,7 @@ namespace BarcodeSplitting
                 });
                 // Results go through ProcessResults before logging, one entry per output file, so
                 // follow-up processing sees the final path.
-                DocumentFileOperations.ProcessResults(queueData.ConfigData, queueData.FilePath, list);
+                DocumentFileOperations.ProcessResults(queueData.ConfigData, queueData.FilePath, noBarcodeResults);
                 ProcessLog.WriteEntry(queueData.ConfigData, "", "「" + Path.GetFileName(queueData.FilePath));
                 Logger2.Info("ファイル処理終了");
                 Logger2.LogQueueData(queueData);
@@ -58,16 +58,16 @@ namespace BarcodeSplitting
             // Picks the first barcode whose type is not the folder-separator type; if every
             // barcode is a separator, the file is named with an empty barcode string, as when no
             // barcode is read.
-            CustomBarcode customBarcode = barcodes.FirstOrDefault(new Func<CustomBarcode, bool>(barcode => barcode.Type != queueData.ConfigData.FolderSeperatorBarcodeType)) ?? new CustomBarcode { BarcodeString = "" };
+            CustomBarcode customBarcode = barcodes.FirstOrDefault(barcode => barcode.Type != queueData.ConfigData.FolderSeperatorBarcodeType) ?? new CustomBarcode { BarcodeString = "" };
             UiProgressReporter.Report(Path.GetFileName(queueData.FilePath), NumericConstants.GetValue(3192), NumericConstants.GetValue(3196), "患者様情報のバーコードが読み取れました。");
             // The subfolder is taken from the whole barcode set and page count, not only from the
             // chosen patient barcode.
-            string text = SubFolderResolver.Resolve(barcodes, pageCount, queueData.ConfigData.FolderSeperatorBarcodeType);
+            string subFolder = SubFolderResolver.Resolve(barcodes, pageCount, queueData.ConfigData.FolderSeperatorBarcodeType);
             ProcessLog.Write(queueData.ConfigData, "「" + customBarcode.BarcodeString);
             splitCommandTableModel = new SplitCommandTableModel(customBarcode.BarcodeString, pageNumbers, NumericConstants.GetValue(3200) != 0)
             {
                 ErrorReason = (ErrorReason)NumericConstants.GetValue(3204),
-                OutputSubFolder = text
+                OutputSubFolder = subFolder
             };
             splitCommandTableModel = FileNameBuilder.AssignOutputPath(queueData, splitCommandTableModel, NumericConstants.GetValue(3208) != 0);
             if (PdfProcessor.HasDigitalSignature(queueData.FilePath))
@@ -77,26 +77,23 @@ namespace BarcodeSplitting
             else
             {
                 OutputDispatcher.SaveBarcodedImage(queueData, splitCommandTableModel, barcodes);
-                string text2 = Path.GetFileName(queueData.FilePath);
-                int num = NumericConstants.GetValue(3212);
-                int num2 = NumericConstants.GetValue(3216);
                 // The message is built from four parts: output name, particle, page count and
                 // suffix, at indexes given by constants.
-                object[] array = new object[NumericConstants.GetValue(3220)];
-                array[NumericConstants.GetValue(3224)] = Path.GetFileName(splitCommandTableModel.FullOutputPath);
-                array[NumericConstants.GetValue(3228)] = "」に";
-                array[NumericConstants.GetValue(3232)] = splitCommandTableModel.PageNumbers.Count;
-                array[NumericConstants.GetValue(3236)] = "ページを保存しました。";
-                UiProgressReporter.Report(text2, num, num2, string.Concat(array));
+                object[] messageParts = new object[NumericConstants.GetValue(3220)];
+                messageParts[NumericConstants.GetValue(3224)] = Path.GetFileName(splitCommandTableModel.FullOutputPath);
+                messageParts[NumericConstants.GetValue(3228)] = "」に";
+                messageParts[NumericConstants.GetValue(3232)] = splitCommandTableModel.PageNumbers.Count;
+                messageParts[NumericConstants.GetValue(3236)] = "ページを保存しました。";
+                UiProgressReporter.Report(Path.GetFileName(queueData.FilePath), NumericConstants.GetValue(3212), NumericConstants.GetValue(3216), string.Concat(messageParts));
             }
-            List<EATuple> list2 = new List<EATuple>();
-            list2.Add(new EATuple
+            List<EATuple> results = new List<EATuple>();
+            results.Add(new EATuple
             {
                 Barcode = customBarcode.BarcodeString,
                 FilePath = splitCommandTableModel.FullOutputPath,
                 Result = NumericConstants.GetValue(3240) != 0
             });
-            DocumentFileOperations.ProcessResults(queueData.ConfigData, queueData.FilePath, list2);
+            DocumentFileOperations.ProcessResults(queueData.ConfigData, queueData.FilePath, results);
             ProcessLog.Write(queueData.ConfigData, string.Concat(new string[]
             {
         "「",

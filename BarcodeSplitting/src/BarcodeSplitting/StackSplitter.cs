@@ -18,7 +18,7 @@ namespace BarcodeSplitting
     /// Cuts a scanned document into consecutive page stacks of the configured size and saves one
     /// output per stack barcode, or one error output per stack with no barcode.
     /// </summary>
-    internal static class BarcodeSplitter2
+    internal static class StackSplitter
     {
         private static NLog.Logger Logger = NLog.LogManager.GetCurrentClassLogger();
 
