@@ -100,10 +100,10 @@ namespace BarcodeOCR.Tests
         {
             string invoice = Pdf(Path.Combine(In, "invoice.pdf"), new[] { new string[0] }, embeddedFile: "factur-x.xml");
             string plain = PdfIn("plain.pdf", new string[0]);
-            Assert.False(ZugferdDetector.IfPdfIsZGPferd(plain));
-            Assert.True(ZugferdDetector.IfPdfIsZGPferd(invoice));
+            Assert.False(ZugferdDetector.IfPdfIsZugferd(plain));
+            Assert.True(ZugferdDetector.IfPdfIsZugferd(invoice));
             // The code after the licence's feature check:
-            DocumentFileOperations.MoveFileToZugpferdFolder(invoice, Config(Root));
+            DocumentFileOperations.MoveFileToZugferdFolder(invoice, Config(Root));
             Assert.Equal(new[] { "ZUGFeRD/invoice.pdf" }, Files(Out));
         }
 

@@ -139,7 +139,7 @@ namespace BarcodeSplitting
         /// <summary>
         /// Moves the file to the ZUGFeRD folder inside the configuration's destination folder.
         /// </summary>
-        internal static void MoveFileToZugpferdFolder(string filePath, ConfigurationData config)
+        internal static void MoveFileToZugferdFolder(string filePath, ConfigurationData config)
         {
             MoveToFolder(filePath, Path.Combine(config.DestinationFolderPath, ZugferdFolderName));
         }

@@ -25,7 +25,7 @@ namespace BarcodeSplitting
         /// <summary>
         /// True when a file of the EmbeddedFiles name tree of the PDF has an invoice file name.
         /// </summary>
-        internal static bool IfPdfIsZGPferd(string filePath)
+        internal static bool IfPdfIsZugferd(string filePath)
         {
             try
             {

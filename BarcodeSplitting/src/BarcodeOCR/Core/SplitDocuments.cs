@@ -409,10 +409,10 @@ namespace BarcodeOCR.Core
             if (Path.GetExtension(qd.FilePath).ToLower() == ".pdf" && 
                 FeatureFlags.HasSortingCharacteristic("zugpferd") && 
                 qd.ConfigData.MoveZugpferd &&
-                ZugferdDetector.IfPdfIsZGPferd(qd.FilePath))
+                ZugferdDetector.IfPdfIsZugferd(qd.FilePath))
             {
                 ProcessLog.ReportStatus(qd.ConfigData, "Document contains ZUGFeRD information and will be moved into the ZUGFeRD Folder");
-                DocumentFileOperations.MoveFileToZugpferdFolder(qd.FilePath, qd.ConfigData);
+                DocumentFileOperations.MoveFileToZugferdFolder(qd.FilePath, qd.ConfigData);
                 UiProgressReporter.SendCurrentFilename("", 0, 1000, "");
                 return null;
             }
