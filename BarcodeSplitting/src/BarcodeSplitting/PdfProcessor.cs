@@ -71,7 +71,7 @@ namespace BarcodeSplitting
 				{
 					using (PdfDocument doc = new PdfDocument(filePath))
 					{
-						okay = doc.GetSignatureInformation().Any<PdfSignatureInformation>();
+						okay = doc.GetSignatureInformation().Any();
 					}
 					Logger2.Trace("PdfIsSigned hasSignature = " + okay.ToString());
 				}
@@ -107,8 +107,7 @@ namespace BarcodeSplitting
 		/// </summary>
 		private static void SetUpPdfConformance(ref PdfDocument objPdfDoc, QueueData queueData)
 		{
-			bool flag = string.IsNullOrEmpty(queueData.ConfigData.ConvertToPdfFormatVersion);
-			if (flag)
+			if (string.IsNullOrEmpty(queueData.ConfigData.ConvertToPdfFormatVersion))
 			{
 				Logger2.Trace("  No file version to convert to");
 			}
@@ -116,18 +115,18 @@ namespace BarcodeSplitting
 			{
 				Logger2.Trace("SetUpPdfConformance version = " + queueData.ConfigData.ConvertToPdfFormatVersion);
 				PdfFormat pdfFormat;
-				string configData = queueData.ConfigData.ConvertToPdfFormatVersion;
+				string formatVersion = queueData.ConfigData.ConvertToPdfFormatVersion;
 				// Only the exact strings "PDF 1.3" to "PDF 1.7" are recognised. Any other
 				// non-empty value, such as "pdf 1.7" or "PDF 2.0", falls through to PDF 1.5.
-				if (!(configData == "PDF 1.7"))
+				if (!(formatVersion == "PDF 1.7"))
 				{
-					if (!(configData == "PDF 1.6"))
+					if (!(formatVersion == "PDF 1.6"))
 					{
-						if (!(configData == "PDF 1.5"))
+						if (!(formatVersion == "PDF 1.5"))
 						{
-							if (!(configData == "PDF 1.4"))
+							if (!(formatVersion == "PDF 1.4"))
 							{
-								if (!(configData == "PDF 1.3"))
+								if (!(formatVersion == "PDF 1.3"))
 								{
 									pdfFormat = new PdfFormat("PDF 1.5", true, true);
 								}
@@ -216,24 +215,23 @@ namespace BarcodeSplitting
 		}
 
 		/// <summary>
-		/// Despite the name, this writes an LZW-compressed TIFF rather than a PDF, rendering any
-		/// vector pages at the given DPI in both axes. Returns false when the source is missing or
-		/// encoding throws. The finally block disposes the loaded pages on both paths.
+		/// Writes an LZW-compressed TIFF, rendering any vector pages at the given DPI in both
+		/// axes. Returns false when the source is missing or encoding throws. The finally block
+		/// disposes the loaded pages on both paths.
 		/// </summary>
-		private static bool PdfImageSaveWithMinFileZie(string sourceFileName, string destinationFileName, float resolution)
+		private static bool SaveAsLzwTiff(string sourceFileName, string destinationFileName, float resolution)
 		{
-			Logger.Debug("PdfImageSaveWithMinFileZie...");
+			Logger.Debug("SaveAsLzwTiff...");
 			Stopwatch sw = new Stopwatch();
 			sw.Start();
 			Logger.Trace("SourceFileName = " + sourceFileName);
 			Logger.Trace("DestinationFileName = " + destinationFileName);
 			Logger.Trace(string.Format("Resolution = {0:F1}", resolution));
-			bool flag = !File.Exists(sourceFileName);
-			bool result2;
-			if (flag)
+			bool result;
+			if (!File.Exists(sourceFileName))
 			{
 				Logger.Error("File does not exist");
-				result2 = false;
+				result = false;
 			}
 			else
 			{
@@ -273,20 +271,20 @@ namespace BarcodeSplitting
 					// already returned false from the catch block.
 					string origSizeInKb = DocumentFileOperations.FormatFileSize(new FileInfo(sourceFileName).Length);
 					string destSizeInKb = DocumentFileOperations.FormatFileSize(new FileInfo(destinationFileName).Length);
-					Logger.Trace("PdfImageSaveWithMinFileZie time = " + TimeSpan.FromMilliseconds((double)sw.ElapsedMilliseconds).ToString());
-					Logger.Trace("PdfImageSaveWithMinFileZie orig file size = " + origSizeInKb);
-					Logger.Trace("PdfImageSaveWithMinFileZie dest file size = " + destSizeInKb);
-					result2 = true;
+					Logger.Trace("SaveAsLzwTiff time = " + TimeSpan.FromMilliseconds(sw.ElapsedMilliseconds).ToString());
+					Logger.Trace("SaveAsLzwTiff orig file size = " + origSizeInKb);
+					Logger.Trace("SaveAsLzwTiff dest file size = " + destSizeInKb);
+					result = true;
 				}
 			}
-			return result2;
+			return result;
 		}
 
 		/// <summary>
 		/// Runs any processing command in place on one page. The handler is detached afterwards so
 		/// that a reused command does not collect duplicate subscriptions.
 		/// </summary>
-		private static void ImageToceClearSpeckles(ProcessingCommandBase itemToExecute, VintasoftImage image)
+		private static void RunProcessingCommand(ProcessingCommandBase itemToExecute, VintasoftImage image)
 		{
 			itemToExecute.Progress += OnProcessingProgress;
 			itemToExecute.ExecuteInPlace(image);
@@ -317,12 +315,11 @@ namespace BarcodeSplitting
 			Logger.Trace(string.Format("  colorNoiseClear = {0}", colorNoiseClear));
 			Logger.Trace(string.Format("  binarize = {0}", binarize));
 			Logger.Trace(string.Format("  grayScale = {0}", grayScale));
-			bool flag = !File.Exists(sourceFileName);
-			bool result2;
-			if (flag)
+			bool result;
+			if (!File.Exists(sourceFileName))
 			{
 				Logger.Error("File does not exist");
-				result2 = false;
+				result = false;
 			}
 			else
 			{
@@ -340,36 +337,35 @@ namespace BarcodeSplitting
 						if (invertColors)
 						{
 							Logger.Trace("image = pagesCollection[ i ].Invert() - Auto invert colors, if need");
-							PdfProcessor.ImageToceClearSpeckles(new AutoInvertCommand(), images[i]);
+							PdfProcessor.RunProcessingCommand(new AutoInvertCommand(), images[i]);
 						}
 						if (regToBorders)
 						{
 							Logger.Trace("image = pagesCollection[ i ].Invert() - Reg page to borders, if need");
-							PdfProcessor.ImageToceClearSpeckles(new BorderClearCommand(), images[i]);
+							PdfProcessor.RunProcessingCommand(new BorderClearCommand(), images[i]);
 						}
 						if (deskew)
 						{
 							Logger.Trace("image = pagesCollection[ i ].Deskew() - Deskew the page, if needed");
-							PdfProcessor.ImageToceClearSpeckles(new DeskewCommand(), images[i]);
+							PdfProcessor.RunProcessingCommand(new DeskewCommand(), images[i]);
 							// Text-orientation detection runs only together with deskew, so
 							// turning deskew off also leaves 90/180-degree rotations as they are.
-							PdfProcessor.ImageToceClearSpeckles(new AutoTextOrientationCommand(), images[i]);
+							PdfProcessor.RunProcessingCommand(new AutoTextOrientationCommand(), images[i]);
 						}
 						if (holePunch)
 						{
 							Logger.Trace("image = pagesCollection[ i ].RemoveHolePunches() - Hole punch removal");
-							PdfProcessor.ImageToceClearSpeckles(new HolePunchRemovalCommand(), images[i]);
+							PdfProcessor.RunProcessingCommand(new HolePunchRemovalCommand(), images[i]);
 						}
 						if (despeckle)
 						{
 							Logger.Trace("image = pagesCollection[ i ].RemoveSpecks() - Despeckle the page, if needed");
-							PdfProcessor.ImageToceClearSpeckles(new DespeckleCommand(), images[i]);
+							PdfProcessor.RunProcessingCommand(new DespeckleCommand(), images[i]);
 						}
 						if (colorNoiseClear)
 						{
-							string text = "image = pagesCollection[ i ].RemoveAdjacentCrimsonPixels() - If this setting is checked, the color noise (converted from highlighter) will be removed. 		";
-							Logger.Trace(text);
-							PdfProcessor.ImageToceClearSpeckles(new ColorNoiseClearCommand(), images[i]);
+							Logger.Trace("image = pagesCollection[ i ].RemoveAdjacentCrimsonPixels() - If this setting is checked, the color noise (converted from highlighter) will be removed. 		");
+							PdfProcessor.RunProcessingCommand(new ColorNoiseClearCommand(), images[i]);
 						}
 						// If both binarize and grayScale are set, the page becomes black-and-white
 						// first and is then converted to grayscale, so the result stays two-tone
@@ -377,12 +373,12 @@ namespace BarcodeSplitting
 						if (binarize)
 						{
 							Logger.Trace("image = pagesCollection[ i ].RemoveHolePunches() - Convert page to bitonal, if grayscale or equivalent");
-							PdfProcessor.ImageToceClearSpeckles(new ChangePixelFormatToBlackWhiteCommand(), images[i]);
+							PdfProcessor.RunProcessingCommand(new ChangePixelFormatToBlackWhiteCommand(), images[i]);
 						}
 						if (grayScale)
 						{
 							Logger.Trace("pagesCollection[i] = pagesCollection[i].ToGrayscale() - Convert to Grayscale, if needed");
-							PdfProcessor.ImageToceClearSpeckles(new ChangePixelFormatToGrayscaleCommand(), images[i]);
+							PdfProcessor.RunProcessingCommand(new ChangePixelFormatToGrayscaleCommand(), images[i]);
 						}
 					}
 					
@@ -393,13 +389,13 @@ namespace BarcodeSplitting
 					sw.Stop();
 					string origSizeInKb = DocumentFileOperations.FormatFileSize(new FileInfo(sourceFileName).Length);
 					string destSizeInKb = DocumentFileOperations.FormatFileSize(new FileInfo(destinationFileNameParam).Length);
-					Logger.Trace("PdfImageCleanUpWithMinFileZie time = " + TimeSpan.FromMilliseconds((double)sw.ElapsedMilliseconds).ToString());
+					Logger.Trace("PdfImageCleanUpWithMinFileZie time = " + TimeSpan.FromMilliseconds(sw.ElapsedMilliseconds).ToString());
 					Logger.Trace("PdfImageCleanUpWithMinFileZie orig file size = " + origSizeInKb);
 					Logger.Trace("PdfImageCleanUpWithMinFileZie dest file size = " + destSizeInKb);
-					result2 = true;
+					result = true;
 				}
 			}
-			return result2;
+			return result;
 		}
 
 		/// <summary>
@@ -415,12 +411,11 @@ namespace BarcodeSplitting
 			sw.Start();
 			Logger.Trace("SourceFileName = " + sourceFileName);
 			Logger.Trace("DestinationFileName = " + destinationFileName);
-			bool flag = !File.Exists(sourceFileName);
-			bool result2;
-			if (flag)
+			bool result;
+			if (!File.Exists(sourceFileName))
 			{
 				Logger.Error("File does not exist");
-				result2 = false;
+				result = false;
 			}
 			else
 			{
@@ -494,8 +489,7 @@ namespace BarcodeSplitting
 				compCommand.BitonalImagesCompression = PdfCompression.Jbig2;
 				compCommand.BitonalImagesCompressionSettings = settingsForBitonalImages;
 				Logger.Trace("Bitonal compression = " + compCommand.BitonalImagesCompression);
-				bool flag2 = queueData.ConfigData.CompressionChangeColor;
-				if (flag2)
+				if (queueData.ConfigData.CompressionChangeColor)
 				{
 					// Images above the "larger than" DPI are resampled down to the "to" DPI. For
 					// example, with 300 and 150, a 400 DPI colour scan is stored at 150 DPI, while
@@ -506,24 +500,22 @@ namespace BarcodeSplitting
 					compCommand.ColorImagesCompressionMinResolution = new Resolution(largerThan, largerThan);
 					Logger.Trace(string.Format("Down smple color res: SUBSTITUTE for {0} if {1}", compCommand.ColorImagesCompressionResolution, compCommand.ColorImagesCompressionMinResolution));
 				}
-				bool flag3 = queueData.ConfigData.CompressionChangeGrey;
-				if (flag3)
+				if (queueData.ConfigData.CompressionChangeGrey)
 				{
-					float largerThan2 = queueData.ConfigData.CompressionChangeGreyLargerThan;
-					float smallerThan2 = queueData.ConfigData.CompressionChangeGreyTo;
-					compCommand.GrayscaleImagesCompressionResolution = new Resolution(smallerThan2, smallerThan2);
-					compCommand.GrayscaleImagesCompressionMinResolution = new Resolution(largerThan2, largerThan2);
+					float largerThan = queueData.ConfigData.CompressionChangeGreyLargerThan;
+					float smallerThan = queueData.ConfigData.CompressionChangeGreyTo;
+					compCommand.GrayscaleImagesCompressionResolution = new Resolution(smallerThan, smallerThan);
+					compCommand.GrayscaleImagesCompressionMinResolution = new Resolution(largerThan, largerThan);
 					Logger.Trace(string.Format("Down smple grey res: SUBSTITUTE for {0} if {1}", compCommand.GrayscaleImagesCompressionResolution, compCommand.GrayscaleImagesCompressionMinResolution));
 				}
-				bool flag4 = queueData.ConfigData.CompressionChangeBw;
-				if (flag4)
+				if (queueData.ConfigData.CompressionChangeBw)
 				{
 					// The bitonal threshold reads the grey "larger than" setting, so
 					// black-and-white images are resampled against the greyscale limit.
-					float largerThan3 = queueData.ConfigData.CompressionChangeGreyLargerThan;
-					float smallerThan3 = queueData.ConfigData.CompressionChangeBwTo;
-					compCommand.BitonalImagesCompressionResolution = new Resolution(smallerThan3, smallerThan3);
-					compCommand.BitonalImagesCompressionMinResolution = new Resolution(largerThan3, largerThan3);
+					float largerThan = queueData.ConfigData.CompressionChangeGreyLargerThan;
+					float smallerThan = queueData.ConfigData.CompressionChangeBwTo;
+					compCommand.BitonalImagesCompressionResolution = new Resolution(smallerThan, smallerThan);
+					compCommand.BitonalImagesCompressionMinResolution = new Resolution(largerThan, largerThan);
 					Logger.Trace(string.Format("Down smple bw   res: SUBSTITUTE for {0} if {1}", compCommand.BitonalImagesCompressionResolution, compCommand.BitonalImagesCompressionMinResolution));
 				}
 				compCommand.FlateCompressionLevel = 9;
@@ -562,12 +554,12 @@ namespace BarcodeSplitting
 				sw.Stop();
 				string origSizeInKb = DocumentFileOperations.FormatFileSize(new FileInfo(sourceFileName).Length);
 				string destSizeInKb = DocumentFileOperations.FormatFileSize(new FileInfo(destinationFileName).Length);
-				Logger.Trace("PdfImageCompressWithMinFileZie time = " + TimeSpan.FromMilliseconds((double)sw.ElapsedMilliseconds).ToString());
+				Logger.Trace("PdfImageCompressWithMinFileZie time = " + TimeSpan.FromMilliseconds(sw.ElapsedMilliseconds).ToString());
 				Logger.Trace("PdfImageCompressWithMinFileZie orig file size = " + origSizeInKb);
 				Logger.Trace("PdfImageCompressWithMinFileZie dest file size = " + destSizeInKb);
-				result2 = true;
+				result = true;
 			}
-			return result2;
+			return result;
 		}
 
 		/// <summary>
@@ -601,7 +593,7 @@ namespace BarcodeSplitting
 			sw.Stop();
 			string origSizeInKb = DocumentFileOperations.FormatFileSize(new FileInfo(sourceFilename).Length);
 			string destSizeInKb = DocumentFileOperations.FormatFileSize(new FileInfo(destinationFilename).Length);
-			Logger.Trace("PdfFromImage time = " + TimeSpan.FromMilliseconds((double)sw.ElapsedMilliseconds).ToString());
+			Logger.Trace("PdfFromImage time = " + TimeSpan.FromMilliseconds(sw.ElapsedMilliseconds).ToString());
 			Logger.Trace("PdfFromImage orig file size = " + origSizeInKb);
 			Logger.Trace("PdfFromImage single page pdf file size = " + destSizeInKb);
 		}
@@ -630,8 +622,7 @@ namespace BarcodeSplitting
 				Logger.Trace(string.Format("   Conversion Success = {0}", result.IsSuccessful));
 				if (result.IsSuccessful)
 				{
-					bool flag = File.Exists(inputFilePath);
-					if (flag)
+					if (File.Exists(inputFilePath))
 					{
 						File.Delete(inputFilePath);
 					}
@@ -649,7 +640,7 @@ namespace BarcodeSplitting
 					File.Delete(outputFilename);
 				}
 			}
-			Logger.Trace("ProcessingTime = " + TimeSpan.FromMilliseconds((double)sw.ElapsedMilliseconds).ToString());
+			Logger.Trace("ProcessingTime = " + TimeSpan.FromMilliseconds(sw.ElapsedMilliseconds).ToString());
 			// These lines log the FileInfo objects, which format as paths, not lengths.
 			Logger.Trace(string.Format("OriginalFile.Length = {0}", inputFile));
 			Logger.Trace(string.Format("OutputFile.Length   = {0}", intermidateFile));
@@ -670,15 +661,13 @@ namespace BarcodeSplitting
 			// MachineKeySet stores the private key in the machine store so that a service account
 			// without a loaded user profile can still use it.
 			certificate.Import(queueData.ConfigData.PathToCertificate, password, X509KeyStorageFlags.MachineKeySet);
-			PdfDocumentConverter pdfConserver = null;
+			PdfDocumentConverter pdfConverter = null;
 			// The default conformance value means "no conversion", which later selects a PDF 1.7
 			// signature and plain saving rather than PDF/A.
-			bool flag = pdfConformanceClass != default(PdfDocumentConformance);
-			if (flag)
+			if (pdfConformanceClass != default(PdfDocumentConformance))
 			{
-				pdfConserver = PdfDocumentConverter.Create(pdfConformanceClass);
-				bool flag2 = pdfConserver == null;
-				if (flag2)
+				pdfConverter = PdfDocumentConverter.Create(pdfConformanceClass);
+				if (pdfConverter == null)
 				{
 					throw new ArgumentOutOfRangeException(string.Format("Converter for the \"{0}\" conformance class is not found.", pdfConformanceClass));
 				}
@@ -687,8 +676,7 @@ namespace BarcodeSplitting
 			{
 				using (PdfDocument pdfDocument = new PdfDocument(inputFilePath))
 				{
-					bool flag3 = pdfDocument.InteractiveForm == null;
-					if (flag3)
+					if (pdfDocument.InteractiveForm == null)
 					{
 						pdfDocument.InteractiveForm = new PdfDocumentInteractiveForm(pdfDocument);
 					}
@@ -710,20 +698,19 @@ namespace BarcodeSplitting
 					pdfDocument.InteractiveForm.NeedAppearances = false;
 					// Only a chosen conformance class converts, with the converter made for it;
 					// the default class signs the document unconverted.
-					if (pdfConserver != null)
+					if (pdfConverter != null)
 					{
-						pdfConserver.OutputFilename = signedPdfFilePath;
-						pdfConserver.LzwFixupCompression = PdfCompression.MRCTextOnly;
+						pdfConverter.OutputFilename = signedPdfFilePath;
+						pdfConverter.LzwFixupCompression = PdfCompression.MRCTextOnly;
 						Logger.Trace("Start conversion");
 						using (ProcessingState processingState = new ProcessingState())
 						{
 							// This converts the open document that is signed next. A failed
 							// conversion is only logged and signing continues on the unconverted
 							// document.
-							ConversionProfileResult result = pdfConserver.Convert(pdfDocument, processingState);
+							ConversionProfileResult result = pdfConverter.Convert(pdfDocument, processingState);
 							Logger.Trace("Conversion success = " + result.IsSuccessful.ToString());
-							bool flag4 = !result.IsSuccessful;
-							if (flag4)
+							if (!result.IsSuccessful)
 							{
 								foreach (IProcessingCommandInfo key in result.ActivatedTriggers.Keys)
 								{
@@ -740,13 +727,11 @@ namespace BarcodeSplitting
 					pageRect.Height = 12f;
 					pageRect.X = 1f;
 					pageRect.Y = 1f;
-					bool flag5 = !string.IsNullOrEmpty(queueData.ConfigData.CertificateTimeStampingServer);
 					PdfPkcsSignatureCreationParams signingParams;
-					if (flag5)
+					if (!string.IsNullOrEmpty(queueData.ConfigData.CertificateTimeStampingServer))
 					{
 						string hashAlgName = queueData.ConfigData.CertificateTimeStampingHash;
-						bool flag6 = string.IsNullOrEmpty(hashAlgName);
-						if (flag6)
+						if (string.IsNullOrEmpty(hashAlgName))
 						{
 							// Falls back to SHA256 for timestamp requests when no hash is
 							// configured. This is independent of the signature hash chosen below.
@@ -755,8 +740,7 @@ namespace BarcodeSplitting
 						// Credentials are passed to the timestamp server only when a username is
 						// configured. The second constructor argument differs between the two
 						// branches (true with credentials, false without).
-						bool flag7 = !string.IsNullOrEmpty(queueData.ConfigData.CertificateTimeStampingUsername);
-						if (flag7)
+						if (!string.IsNullOrEmpty(queueData.ConfigData.CertificateTimeStampingUsername))
 						{
 							Logger.Trace("Using TimestampAuthorityWebServiceClient");
 							TimestampAuthorityWebClient tsaWebClient = new TimestampAuthorityWebClient(queueData.ConfigData.CertificateTimeStampingServer, queueData.ConfigData.CertificateTimeStampingUsername, CryptoHelper.SafeDecrypt(queueData.ConfigData.CertificateTimeStampingPassword))
@@ -771,13 +755,13 @@ namespace BarcodeSplitting
 						else
 						{
 							Logger.Trace("Using TimestampAuthorityWebClient");
-							TimestampAuthorityWebClient tsaWebClient2 = new TimestampAuthorityWebClient(queueData.ConfigData.CertificateTimeStampingServer)
+							TimestampAuthorityWebClient tsaWebClient = new TimestampAuthorityWebClient(queueData.ConfigData.CertificateTimeStampingServer)
 							{
 								HashAlgorithmName = hashAlgName
 							};
 							signingParams = new PdfPkcsSignatureCreationParams(certificate, false)
 							{
-								TimestampAuthorityClient = tsaWebClient2
+								TimestampAuthorityClient = tsaWebClient
 							};
 						}
 					}
@@ -843,7 +827,7 @@ namespace BarcodeSplitting
 						signingParams.HashAlgorithm = PdfPkcsSignatureHashAlgorithm.Sha256;
 					}
 					PdfPkcsSignature signature;
-					if (pdfConserver == null)
+					if (pdfConverter == null)
 					{
 						signature = PdfPkcsSignature.CreatePkcs7Signature(PdfFormat.Pdf_17, signingParams);
 					}
@@ -858,15 +842,15 @@ namespace BarcodeSplitting
 					};
 					// The field name is "Signature" plus the first 8 characters of a new GUID,
 					// which keeps it unique within the document.
-					PdfInteractiveFormSignatureField formSigField2 = new PdfInteractiveFormSignatureField(pdfDocument, "Signature" + Guid.NewGuid().ToString(StringTable.ReadString(59893)).Substring(0, 8), pageRect)
+					PdfInteractiveFormSignatureField signatureField = new PdfInteractiveFormSignatureField(pdfDocument, "Signature" + Guid.NewGuid().ToString(StringTable.ReadString(59893)).Substring(0, 8), pageRect)
 					{
 						SignatureInfo = signInfo
 					};
 					Logger.Trace("SignerName = " + signInfo.SignerName);
-					using (PdfGraphics appearance = formSigField2.CreateAppearanceGraphics())
+					using (PdfGraphics appearance = signatureField.CreateAppearanceGraphics())
 					{
 						string displayText = signInfo.SignerName;
-						RectangleF rect = new RectangleF(PointF.Empty, formSigField2.Annotation.Rectangle.Size);
+						RectangleF rect = new RectangleF(PointF.Empty, signatureField.Annotation.Rectangle.Size);
 						// The background is fully transparent and the text is also drawn
 						// transparent, so the signer name is embedded but not visible.
 						appearance.FillRectangle(new PdfBrush(Color.FromArgb(0, Color.Transparent)), rect);
@@ -878,23 +862,20 @@ namespace BarcodeSplitting
 						float fontSize = appearance.MeasureFontSize(displayText, pdfFont, rect.Width, rect.Height);
 						appearance.DrawString(displayText, pdfFont, fontSize, new PdfBrush(Color.Transparent), rect, PdfContentAlignment.MiddleLeft, true);
 					}
-					pdfDocument.InteractiveForm.Fields.Add(formSigField2);
-					bool flag8 = pdfPage.Annotations == null;
-					if (flag8)
+					pdfDocument.InteractiveForm.Fields.Add(signatureField);
+					if (pdfPage.Annotations == null)
 					{
 						pdfPage.Annotations = new PdfAnnotationList(pdfDocument);
 					}
 					// The widget annotation must also be on the page for the field to appear. A
 					// page with no annotation list gets a new one first.
-					pdfPage.Annotations.Add(formSigField2.Annotation);
-					bool flag9 = pdfConserver == null;
-					if (flag9)
+					pdfPage.Annotations.Add(signatureField.Annotation);
+					if (pdfConverter == null)
 					{
 						// When the input and output paths are the same, SaveChanges writes back to
 						// the open file; saving to that same path with Save would write over the
 						// file that is still open.
-						bool flag10 = inputFilePath == signedPdfFilePath;
-						if (flag10)
+						if (inputFilePath == signedPdfFilePath)
 						{
 							Logger.Trace("PATH IS SAME saving changes...");
 							pdfDocument.SaveChanges();
@@ -917,10 +898,10 @@ namespace BarcodeSplitting
 				Logger.Error("Cryptographic error: " + ex.Message);
 				throw;
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				Logger.Error("Error signing with this certificate: " + ex2.Message);
-				Logger.Debug("Error signing with this certificate: " + ex2);
+				Logger.Error("Error signing with this certificate: " + ex.Message);
+				Logger.Debug("Error signing with this certificate: " + ex);
 				throw;
 			}
 		}
@@ -956,7 +937,7 @@ namespace BarcodeSplitting
 		/// </summary>
 		internal bool PrepareTempDirectory(QueueData queueData, SplitCommandTableModel commandData, CustomBarcode[] barcodes)
 		{
-			string[] configData = new string[]
+			string[] pathParts = new string[]
 			{
 				Path.GetTempPath(),
 				"-pdfsprfrm-",
@@ -965,7 +946,7 @@ namespace BarcodeSplitting
 				Guid.NewGuid().ToString(StringTable.ReadString(59893)),
 				"\\"
 			};
-			string outFolder = string.Concat(configData);
+			string outFolder = string.Concat(pathParts);
 			Directory.CreateDirectory(outFolder);
 			return true;
 		}
@@ -988,8 +969,7 @@ namespace BarcodeSplitting
 			}
 			finally
 			{
-				bool flag = stream != null;
-				if (flag)
+				if (stream != null)
 				{
 					stream.Close();
 				}
@@ -1003,21 +983,21 @@ namespace BarcodeSplitting
 		/// </summary>
 		internal static bool MoveToErrorFolder(QueueData qd, ErrorReason errorReason)
 		{
-			bool result2;
+			bool result;
 			try
 			{
-				string err = FileNameBuilder.GetErrorOutputPath(qd, errorReason, null);
-				Logger2.Trace("Moving original file to..." + err);
-				File.Copy(qd.FilePath, err);
+				string errorPath = FileNameBuilder.GetErrorOutputPath(qd, errorReason, null);
+				Logger2.Trace("Moving original file to..." + errorPath);
+				File.Copy(qd.FilePath, errorPath);
 				File.Delete(qd.FilePath);
-				result2 = true;
+				result = true;
 			}
 			catch (Exception ex)
 			{
 				Logger2.Trace("ProcessPdfFile...Exception:" + ex.ToString());
-				result2 = false;
+				result = false;
 			}
-			return result2;
+			return result;
 		}
 
 		/// <summary>
@@ -1031,8 +1011,7 @@ namespace BarcodeSplitting
 				Logger2.Trace("Start changing pdf conformance level");
 				PdfA3bConverter converter = new PdfA3bConverter();
 				converter.LzwFixupCompression = PdfCompression.MRCTextOnly;
-				bool flag = converter.Convert(outputDocument);
-				if (flag)
+				if (converter.Convert(outputDocument))
 				{
 					ProcessLog.WriteSuccess(queueData.ConfigData, "CLEAR CLASSIFICATION");
 					Logger2.Trace("Conversion Success = True");
@@ -1057,8 +1036,7 @@ namespace BarcodeSplitting
 		{
 			try
 			{
-				bool flag = !outputDocument.IsEncrypted;
-				if (flag)
+				if (!outputDocument.IsEncrypted)
 				{
 					Logger2.Trace("About to set SaveWithPassword PDF and encrypt");
 					UserAccessPermissions protectDocumentPermissions = UserAccessPermissions.All;
@@ -1089,13 +1067,11 @@ namespace BarcodeSplitting
 		/// </summary>
 		internal static bool EnsureDocumentHasPages(ref BarcodeOCR.PowerShellModels.Document outputDocument, string watermarkPathFile, string configGuid, string errorCode, string tempDirPath, string newFileName, string addSlipSheetTempDirWatermarks)
 		{
-			bool flag = outputDocument == null;
-			if (flag)
+			if (outputDocument == null)
 			{
 				throw new NullReferenceException("Document cannot be null.");
 			}
-			bool flag2 = outputDocument.Pages.Count == 0;
-			if (flag2)
+			if (outputDocument.Pages.Count == 0)
 			{
 				throw new NullReferenceException("Document does not has pages.");
 			}
@@ -1132,8 +1108,7 @@ namespace BarcodeSplitting
 		internal static void ApplyTextWatermark(ref BarcodeOCR.PowerShellModels.Document outputDocument, QueueData queueData)
 		{
 			Logger2.Trace("AddTextWatermark starts...");
-			bool addTextWatermark = queueData.ConfigData.AddTextWatermark;
-			if (addTextWatermark)
+			if (queueData.ConfigData.AddTextWatermark)
 			{
 				Logger2.Trace("AddTextWatermark finished");
 			}
@@ -1162,15 +1137,13 @@ namespace BarcodeSplitting
 				PdfPage pdfPage = DocumentContext.Document.Pages[pageIndex];
 				// An empty text region means the page has no extractable text, so only image-only
 				// pages are rendered and recognised.
-				bool flag = pdfPage.TextRegion.IsEmpty;
-				if (flag)
+				if (pdfPage.TextRegion.IsEmpty)
 				{
 					PdfProcessor.Logger.Trace(string.Format("  OCR for page {0} ...", pageIndex));
 					using (VintasoftImage vintasoftImage = pdfPage.Render(RenderingSettings, null, null))
 					{
 						Vintasoft.Imaging.Ocr.Results.OcrPage ocrPage = OcrEngine.Recognize(vintasoftImage, OcrSettings);
-						bool flag2 = ocrPage != null && !string.IsNullOrEmpty(ocrPage.GetText());
-						if (flag2)
+						if (ocrPage != null && !string.IsNullOrEmpty(ocrPage.GetText()))
 						{
 							lock (SharedStateLock)
 							{
