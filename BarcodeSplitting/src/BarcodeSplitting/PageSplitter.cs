@@ -83,8 +83,7 @@ internal  static  void SplitDocument ( ContractsModels . QueueData  queueData , 
 					   continue;
 
 					// Here criticalBarcode is the barcode on the current page and
-					// nextCriticalBarcode the one on the following page. This is the reverse of
-					// the names inside ClassifyPage.
+					// nextCriticalBarcode the one on the following page, as inside ClassifyPage.
 					var  criticalBarcode = barcodes . FirstOrDefault (  x  =>  x . Page  ==  atPageNumber )  ;
 					var  nextCriticalBarcode = barcodes . FirstOrDefault (  x  =>  x . Page  ==  atNextPageNumber )  ;
 
@@ -366,14 +365,14 @@ internal  static  System . Collections . Generic . List <  int >CollectSameBarco
 		internal  static  int ClassifyPage ( int  startPage ,  ContractsModels . CustomBarcode [ ]  barcodes ,  int  pageCount )
 		{
 			int  endPage = (  startPage +1  )  ;
-			var  criticalBarcode = barcodes . FirstOrDefault (  x  =>  x . Page  ==  endPage )  ;
-			var  nextCriticalBarcode = barcodes . FirstOrDefault (  x  =>  x . Page  ==  startPage )  ;
+			var  nextCriticalBarcode = barcodes . FirstOrDefault (  x  =>  x . Page  ==  endPage )  ;
+			var  criticalBarcode = barcodes . FirstOrDefault (  x  =>  x . Page  ==  startPage )  ;
 			if  ( pageCount <  endPage )
 			{
 				return  4 ;
 			}
 
-			if  ( criticalBarcode  ==  null )
+			if  ( nextCriticalBarcode  ==  null )
 			{
 				// The result here is 0 only when startPage+3300 is a multiple of 6, otherwise 1.
 				if  ( (   startPage +  3300  )  %  6  !=  0 )
@@ -387,7 +386,7 @@ internal  static  System . Collections . Generic . List <  int >CollectSameBarco
 
 			}
 
-			if  ( nextCriticalBarcode  ==  null )
+			if  ( criticalBarcode  ==  null )
 			{
 				return  2 ;
 			}
