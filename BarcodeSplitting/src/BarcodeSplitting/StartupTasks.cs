@@ -59,14 +59,14 @@ namespace BarcodeSplitting
                         // below also writes it to the error log.
                         if (tempFiles >= NumericConstants.ReadInt(2704))
                         {
-                            ProcessLog.LogMessage((ConfigurationData)null, StringTable.ReadString(8906));
-                            ProcessLog.LogMessage((ConfigurationData)null, StringTable.ReadString(9048));
+                            ProcessLog.LogMessage(null, StringTable.ReadString(8906));
+                            ProcessLog.LogMessage(null, StringTable.ReadString(9048));
                         }
                     }
                     catch (IOException)
                     {
-                        ProcessLog.LogMessage((ConfigurationData)null, StringTable.ReadString(8906));
-                        ProcessLog.LogMessage((ConfigurationData)null, StringTable.ReadString(9048));
+                        ProcessLog.LogMessage(null, StringTable.ReadString(8906));
+                        ProcessLog.LogMessage(null, StringTable.ReadString(9048));
                         ProcessLog.LogError(null, StringTable.ReadString(8906), "");
                         ProcessLog.LogError(null, StringTable.ReadString(9048), "");
                     }
@@ -215,7 +215,7 @@ namespace BarcodeSplitting
             // The process log is initialised a second time here, after the licence and trial
             // checks.
             ProcessLog.Initialize();
-            ProcessLog.LogMessage((ConfigurationData)null, StringTable.ReadString(11661));
+            ProcessLog.LogMessage(null, StringTable.ReadString(11661));
             // The network folder check below runs only when this reports a first start. Later
             // starts go straight to watching.
             bool isFirstStart = DocumentFileOperations.IsFirstStart(NumericConstants.ReadInt(2716) != 0);
@@ -285,7 +285,7 @@ namespace BarcodeSplitting
                 // The list is loaded again here even if the first-start path already set it. The
                 // outer catch turns a bad configuration into a logged message instead of a crash.
                 AppConfig.ConfigDataList = GetConfigurationDataList();
-                ProcessLog.LogMessage((ConfigurationData)null, AppConfig.ConfigDataList.Count + StringTable.ReadString(12560));
+                ProcessLog.LogMessage(null, AppConfig.ConfigDataList.Count + StringTable.ReadString(12560));
                 SplitDocuments splitDocuments = new SplitDocuments();
                 // The watchers are set up before the folder probes, so a folder that fails the
                 // probe is still watched.
