@@ -142,14 +142,13 @@ namespace BarCodeRecognition
                 else if (source == "lastreadtime" && messageArray.Length > 4)
                 {
                     lblData.Text = String.Format(txtData, Left(data, 24));
-                    int _i;
-                    if (int.TryParse(messageArray[3], out _i))
+                    int readCount;
+                    if (int.TryParse(messageArray[3], out readCount))
                     {
                         // The received count is shown one higher, so "2" is displayed as 3. If the
                         // field is not an integer, the label keeps its old text.
-                        _i = _i + 1;
-                        String _s = messageArray[4];
-                        lblDeviceMessage2.Text = String.Format(txtWaitingTime, _i, _s);
+                        readCount = readCount + 1;
+                        lblDeviceMessage2.Text = String.Format(txtWaitingTime, readCount, messageArray[4]);
                     }
                 }
                 else if (source == "history" && messageArray.Length > 3)
