@@ -18,7 +18,7 @@ namespace BarcodeSplitting
     {
         private static readonly string strKey = "<TRIPLE_DES_KEY>";
         private static byte[] _salt = Encoding.ASCII.GetBytes("<AES_SALT>");
-        private static string _log = "<AES_PASSWORD>";
+        private static string _password = "<AES_PASSWORD>";
         internal static string EncryptRsa(string strPwd)
         {
             string publicKey = @"<RSAKeyValue><Modulus>s85TixGIlCIlI5Md7l+0KOkBztQcZXkhZFJX8XLWPC/CbcNDoqDajXgvFvIyRZ8LrsL5/r4TcWK8jY+E72FOK7+O8IZbM1rhZ9cf+SULYBjTQ4Cm7l3tjV1Avq8bmmWOTi/ssih7SAp6xgKbKawwTgYuKc2ybv3wd/7nZB1Eyis=</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
@@ -146,7 +146,7 @@ namespace BarcodeSplitting
         {
             if (string.IsNullOrEmpty(plainText))
                 throw new ArgumentNullException("BE14E04E-4382-4C55-A120-25E8E1DC1E46");
-            if (string.IsNullOrEmpty(_log))
+            if (string.IsNullOrEmpty(_password))
                 throw new ArgumentNullException("22503698-1008-4FB2-ADD5-77DA37992ACE");
 
             string outStr = null;                       // Encrypted string to return
@@ -154,7 +154,7 @@ namespace BarcodeSplitting
 
             try
             {
-                Rfc2898DeriveBytes key = new Rfc2898DeriveBytes(_log, _salt);
+                Rfc2898DeriveBytes key = new Rfc2898DeriveBytes(_password, _salt);
                 rijAlg = new RijndaelManaged();
                 rijAlg.Key = key.GetBytes(rijAlg.KeySize >> 3);
                 ICryptoTransform encryptor = rijAlg.CreateEncryptor(rijAlg.Key, rijAlg.IV);
@@ -181,7 +181,7 @@ namespace BarcodeSplitting
 
             if (string.IsNullOrEmpty(cipherText))
                 throw new ArgumentNullException("A2AD0639-A065-4B54-AB20-B70050B2B9E2");
-            if (string.IsNullOrEmpty(_log))
+            if (string.IsNullOrEmpty(_password))
                 throw new ArgumentNullException("22503698-1008-4FB2-ADD5-77DA37992ACE");
 
             RijndaelManaged rijAlg = null;      // RijndaelManaged object.
@@ -189,7 +189,7 @@ namespace BarcodeSplitting
 
             try
             {
-                Rfc2898DeriveBytes key = new Rfc2898DeriveBytes(_log, _salt);
+                Rfc2898DeriveBytes key = new Rfc2898DeriveBytes(_password, _salt);
                 using (MemoryStream msDecrypt = new MemoryStream(Convert.FromBase64String(cipherText)))
                 {
                     rijAlg = new RijndaelManaged();

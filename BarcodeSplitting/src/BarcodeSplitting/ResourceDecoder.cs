@@ -16,12 +16,12 @@ namespace BarcodeSplitting
 
 		static ResourceDecoder()
 		{
-			m_encryptionStream = null;
-			m_decryptionStream = null;
+			m_decryptedStream = null;
+			m_decompressedStream = null;
 			decryptBufferSize = int.MaxValue;
 			compressBufferSize = int.MinValue;
-			m_encryptionStream = new MemoryStream(0);
-			m_decryptionStream = new MemoryStream(0);
+			m_decryptedStream = new MemoryStream(0);
+			m_decompressedStream = new MemoryStream(0);
 			s_lockObject = new object();
 		}
 
@@ -48,12 +48,12 @@ namespace BarcodeSplitting
 		/// <summary>
 		/// Buffer for decrypted data
 		/// </summary>
-		private static readonly MemoryStream m_encryptionStream;
+		private static readonly MemoryStream m_decryptedStream;
 
 		/// <summary>
 		/// Buffer for decompressed data
 		/// </summary>
-		private static readonly MemoryStream m_decryptionStream;
+		private static readonly MemoryStream m_decompressedStream;
 
 		private static readonly byte zipHeaderKeyName;
 
@@ -155,7 +155,7 @@ namespace BarcodeSplitting
 		/// <param name="inputStream">Encoded Stream</param>
 		internal static byte[] DecodeStream(long zipHeaderKeyName, Stream inputStream)
 		{
-			Stream o = inputStream;
+			Stream compressedStream = inputStream;
 			MemoryStream decompressedMemoryStream = null;
 			int readIndex;
 
@@ -196,17 +196,17 @@ namespace BarcodeSplitting
 				symetricAlgorithmDES.Key = key;
 
 				// Create Decryption stream
-				if (m_encryptionStream == null)
+				if (m_decryptedStream == null)
 				{
 					if (decryptBufferSize == int.MaxValue)
-						m_encryptionStream.Capacity = (int)inputStream.Length;
+						m_decryptedStream.Capacity = (int)inputStream.Length;
 					else
-						m_encryptionStream.Capacity = decryptBufferSize;
+						m_decryptedStream.Capacity = decryptBufferSize;
 				}
 				// Clearing the buffer keeps bytes from a previous call from ending up in this
 				// result.
-				m_encryptionStream.SetLength(0);
-				m_encryptionStream.Position = 0;
+				m_decryptedStream.SetLength(0);
+				m_decryptedStream.Position = 0;
 				ICryptoTransform ictransf = symetricAlgorithmDES.CreateDecryptor();
 				int inputBlockSize = ictransf.InputBlockSize;
 				int outputBlockSize = ictransf.OutputBlockSize;
@@ -225,52 +225,52 @@ namespace BarcodeSplitting
 				{
 					inputStream.Read(inputBlock, 0, inputBlockSize);
 					nRead = ictransf.TransformBlock(inputBlock, 0, inputBlockSize, outputBlock, 0);
-					m_encryptionStream.Write(outputBlock, 0, nRead);
+					m_decryptedStream.Write(outputBlock, 0, nRead);
 					position += inputBlockSize;
 				}
 
 				// Read last block into stream
 				inputStream.Read(inputBlock, 0, (int)(inputStream.Length - position));
 				byte[] output = ictransf.TransformFinalBlock(inputBlock, 0, (int)(inputStream.Length - position));
-				m_encryptionStream.Write(output, 0, output.Length);
+				m_decryptedStream.Write(output, 0, output.Length);
 
 				// Set Input stream to Stream for decompression
-				o = m_encryptionStream;
+				compressedStream = m_decryptedStream;
 				// Rewinding lets the decompressor read the decrypted data from its start.
-				o.Position = 0;
+				compressedStream.Position = 0;
 
 				// Return results in correct Stream
-				decompressedMemoryStream = m_encryptionStream;
+				decompressedMemoryStream = m_decryptedStream;
 			}
 
 			if ((extraAttributes & 0x0008) != 0)
 			{
-				if (m_decryptionStream == null)
+				if (m_decompressedStream == null)
 				{
 					if (compressBufferSize == int.MinValue)
-						m_decryptionStream.Capacity = (int)o.Length * 2;
+						m_decompressedStream.Capacity = (int)compressedStream.Length * 2;
 					else
-						m_decryptionStream.Capacity = compressBufferSize;
+						m_decompressedStream.Capacity = compressBufferSize;
 				}
 
 				// Write output to stream
-				m_decryptionStream.SetLength(0);
-				m_decryptionStream.Position = 0;
-				// If the data was also encrypted, o is the decrypted buffer. Otherwise it is the
-				// input stream at the position just after the header.
-				System.IO.Compression.DeflateStream DS = new System.IO.Compression.DeflateStream(o, System.IO.Compression.CompressionMode.Decompress);
+				m_decompressedStream.SetLength(0);
+				m_decompressedStream.Position = 0;
+				// If the data was also encrypted, compressedStream is the decrypted buffer. Otherwise
+				// it is the input stream at the position just after the header.
+				System.IO.Compression.DeflateStream deflateStream = new System.IO.Compression.DeflateStream(compressedStream, System.IO.Compression.CompressionMode.Decompress);
 				int BufferSize = 1000;
 				byte[] databuf = new byte[BufferSize];
 				int nr;
 				do
 				{
-					nr = DS.Read(databuf, 0, BufferSize);
+					nr = deflateStream.Read(databuf, 0, BufferSize);
 					if (nr > 0)
-						m_decryptionStream.Write(databuf, 0, nr);
+						m_decompressedStream.Write(databuf, 0, nr);
 				} while (nr >= BufferSize);
 
 				// Return decompressed data
-				decompressedMemoryStream = m_decryptionStream;
+				decompressedMemoryStream = m_decompressedStream;
 			}
 
 			// ToArray returns a copy, so later calls that reuse the buffer leave this result
