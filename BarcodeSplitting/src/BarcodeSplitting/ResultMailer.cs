@@ -31,10 +31,7 @@ namespace BarcodeSplitting
                 string[] errorReceivers;
                 if (queueData.ConfigData.SendMailErrorReceiver.Contains(","))
                 {
-                    var receiverText = queueData.ConfigData.SendMailErrorReceiver;
-                    var separators = new char[1];
-                    separators[0] = ',';
-                    errorReceivers = receiverText.Split(separators);
+                    errorReceivers = queueData.ConfigData.SendMailErrorReceiver.Split(',');
                 }
                 else
                     errorReceivers = new string[] { queueData.ConfigData.SendMailErrorReceiver };
@@ -55,10 +52,7 @@ namespace BarcodeSplitting
                 string[] successReceivers;
                 if (queueData.ConfigData.SendMailSuccessReceiver.Contains(","))
                 {
-                    var receiverText = queueData.ConfigData.SendMailSuccessReceiver;
-                    var separators = new char[1];
-                    separators[0] = ',';
-                    successReceivers = receiverText.Split(separators);
+                    successReceivers = queueData.ConfigData.SendMailSuccessReceiver.Split(',');
                 }
                 else
                     successReceivers = new string[] { queueData.ConfigData.SendMailSuccessReceiver };
