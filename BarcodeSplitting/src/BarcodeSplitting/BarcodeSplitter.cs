@@ -197,7 +197,7 @@ namespace BarcodeSplitting
                 }
                 else
                 {
-                    SplitCommandTableModel splitTask2 = FileNameBuilder.AssignOutputPath(queue, splitTask, false);
+                    SplitCommandTableModel splitTaskValid = FileNameBuilder.AssignOutputPath(queue, splitTask, false);
 
                     string file = Path.GetFileName(queue.FilePath);
                     int error = 0;
@@ -206,7 +206,7 @@ namespace BarcodeSplitting
                     UiProgressReporter.WriteLineToExcelErrorLog(file, error, exceptionThrown, $"{Path.GetFileName(splitTask.FullOutputPath)}{StringTable.ReadString(12900)}{splitTask.PageNumbers.Count}{StringTable.ReadString(12900)}{i + 1}{StringTable.ReadString(12900)}{finalList.Count}");
                     Logger2.Log(StringTable.ReadString(18837));
 
-                    OutputDispatcher.SaveBarcodedImage(queue, splitTask2, arrayBarcodes);
+                    OutputDispatcher.SaveBarcodedImage(queue, splitTaskValid, arrayBarcodes);
                 }
             }
 
@@ -356,7 +356,7 @@ namespace BarcodeSplitting
                 }
                 else
                 {
-                    SplitCommandTableModel splitTask2 = FileNameBuilder.AssignOutputPath(queue, splitTask, false);
+                    SplitCommandTableModel splitTaskValid = FileNameBuilder.AssignOutputPath(queue, splitTask, false);
 
                     string file = Path.GetFileName(queue.FilePath);
                     int error = 0;
@@ -364,7 +364,7 @@ namespace BarcodeSplitting
 
                     UiProgressReporter.WriteLineToExcelErrorLog(file, error, exceptionThrown, $"{Path.GetFileName(splitTask.FullOutputPath)}{StringTable.ReadString(12900)}{splitTask.PageNumbers.Count}{StringTable.ReadString(12900)}{i + 1}{StringTable.ReadString(12900)}{finalList.Count}");
 
-                    OutputDispatcher.SaveBarcodedImage(queue, splitTask2, arrayBarcodes);
+                    OutputDispatcher.SaveBarcodedImage(queue, splitTaskValid, arrayBarcodes);
                 }
             }
 
@@ -568,14 +568,14 @@ namespace BarcodeSplitting
                 }
                 else
                 {
-                    SplitCommandTableModel splitTask2 = FileNameBuilder.AssignOutputPath(queue, splitTask, false);
+                    SplitCommandTableModel splitTaskValid = FileNameBuilder.AssignOutputPath(queue, splitTask, false);
                     string file = Path.GetFileName(queue.FilePath);
                     int error = 0;
                     int exceptionThrown = 0;
 
                     UiProgressReporter.WriteLineToExcelErrorLog(file, error, exceptionThrown, $"{Path.GetFileName(splitTask.FullOutputPath)}{StringTable.ReadString(12900)}{splitTask.PageNumbers.Count}{StringTable.ReadString(12900)}{i + 1}{StringTable.ReadString(12900)}{finalList.Count}");
 
-                    OutputDispatcher.SaveBarcodedImage(queue, splitTask2, arrayBarcodes);
+                    OutputDispatcher.SaveBarcodedImage(queue, splitTaskValid, arrayBarcodes);
                 }
             }
 
@@ -751,14 +751,14 @@ namespace BarcodeSplitting
                 }
                 else
                 {
-                    SplitCommandTableModel splitTask2 = FileNameBuilder.AssignOutputPath(queue, splitTask, false);
+                    SplitCommandTableModel splitTaskValid = FileNameBuilder.AssignOutputPath(queue, splitTask, false);
 
                     string file = Path.GetFileName(queue.FilePath);
                     int error = 0;
                     int exceptionThrown = 0;
 
                     UiProgressReporter.WriteLineToExcelErrorLog(file, error, exceptionThrown, $"{Path.GetFileName(splitTask.FullOutputPath)}{StringTable.ReadString(12900)}{splitTask.PageNumbers.Count}{StringTable.ReadString(12900)}{i + 1}{StringTable.ReadString(12900)}{finalList.Count}");
-                    OutputDispatcher.SaveBarcodedImage(queue, splitTask2, arrayBarcodes);
+                    OutputDispatcher.SaveBarcodedImage(queue, splitTaskValid, arrayBarcodes);
                 }
             }
 
