@@ -214,7 +214,7 @@ namespace BarcodeSplitting
              Stopwatch watch = new Stopwatch();
              watch.Start();
 
-             int rectangleColumnCount;
+             int rectangleRowCount;
              double rectangleWidth;
              double rectangleHeight;
 
@@ -224,7 +224,7 @@ namespace BarcodeSplitting
                      {
                          rectangleWidth = (this.Width / 9.0);
                          rectangleHeight = (this.Height / 2.0);
-                         rectangleColumnCount = 2;
+                         rectangleRowCount = 2;
 
                          break;
                      }                   
@@ -238,13 +238,13 @@ namespace BarcodeSplitting
                          {
                              rectangleWidth = (this.Width / 5.0);
                              rectangleHeight = (this.Height / 5.0);
-                             rectangleColumnCount = 2;
+                             rectangleRowCount = 2;
                          }
                          else 
                          {
                              rectangleWidth = (this.Width / 8.0);
                              rectangleHeight = (this.Height / 6.0);
-                             rectangleColumnCount = 4;
+                             rectangleRowCount = 4;
                          }
                          break;
                      }
@@ -252,13 +252,13 @@ namespace BarcodeSplitting
                      return;
              }
 
-             Logger2.LogDebug("BarcodeDetectionMode: " + Layout + " Rectangle Column Count:" + rectangleColumnCount);
+             Logger2.LogDebug("BarcodeDetectionMode: " + Layout + " Rectangle Row Count:" + rectangleRowCount);
 
              // This is the row stride for numbering areas and also the upper bound of the
              // inclusive column loop below.
              int columnsPerRow = Layout == (int) BarcodeDetectionMode.SIMPLE ? 9 : 4;
 
-             for (int y = 0; y < rectangleColumnCount; y++)
+             for (int y = 0; y < rectangleRowCount; y++)
              {
                  for (int x = 1; x <= columnsPerRow; x++)
                  {
