@@ -148,7 +148,7 @@ namespace BarcodeSplitting
                     // ImageIsMultiPageTiffFile stays unchanged for it.
                     if (numberOfPages > 1)
                     {
-                        currentQueueData.ImageIsMultiPageTiffFile = (true);
+                        currentQueueData.ImageIsMultiPageTiffFile = true;
                         Logger2.LogMessage("Has Pages: Run every Page");
                         Image multiPageTiffImageFile = Image.FromFile(currentQueueData.FilePath);
 

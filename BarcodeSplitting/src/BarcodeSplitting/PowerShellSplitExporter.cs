@@ -81,11 +81,11 @@ namespace BarcodeSplitting
 						// same key, the last one read wins.
 						if (key == StringTable.ReadString(55651))
 						{
-							subFolder = value.ToString();
+							subFolder = value;
 						}
 						if (key == StringTable.ReadString(55680))
 						{
-							fileName = value.ToString();
+							fileName = value;
 						}
 					}
 				}
